@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using GARRERIA.Base.Systems;
+using GARRERIA.HrmTimeCalculate;
+using Npgsql;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace HrmTimeService.Tests
+{
+    // The test database: the one the service's App.config names.
+    public static class Db
+    {
+        public const string ConnectionString = "Host=127.0.0.1;Port=5432;Database=hrm;Username=hrm;Password=hrm";
+
+        public static void Exec(string sql, params object[] nameValues)
+        {
+            using (NpgsqlConnection connection = Open())
+            using (NpgsqlCommand command = Command(connection, sql, nameValues))
+            {
+                command.ExecuteNonQuery();
+            }
+        }
+
+        public static object Scalar(string sql, params object[] nameValues)
+        {
+            using (NpgsqlConnection connection = Open())
+            using (NpgsqlCommand command = Command(connection, sql, nameValues))
+            {
+                return command.ExecuteScalar();
+            }
+        }
+
+        public static DataTable Table(string sql, params object[] nameValues)
+        {
+            using (NpgsqlConnection connection = Open())
+            using (NpgsqlCommand command = Command(connection, sql, nameValues))
+            {
+                DataTable table = new DataTable();
+                new NpgsqlDataAdapter(command).Fill(table);
+                return table;
+            }
+        }
+
+        public static void SetSystemVariable(string key, string value)
+        {
+            Exec("INSERT INTO SYS_VARIABLES (KEY_FIELD, VALUE_FIELD) VALUES (@k, @v) ON CONFLICT (KEY_FIELD) DO UPDATE SET VALUE_FIELD = @v", "k", key, "v", value);
+        }
+
+        public static DateTime Now()
+        {
+            return (DateTime)Scalar("SELECT LOCALTIMESTAMP");
+        }
+
+        private static NpgsqlConnection Open()
+        {
+            NpgsqlConnection connection = new NpgsqlConnection(ConnectionString);
+            connection.Open();
+            return connection;
+        }
+
+        private static NpgsqlCommand Command(NpgsqlConnection connection, string sql, object[] nameValues)
+        {
+            NpgsqlCommand command = new NpgsqlCommand(sql, connection);
+            for (int i = 0; i < nameValues.Length; i += 2)
+            {
+                command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
+            }
+            return command;
+        }
+    }
+
+    // The service as ServiceLauncher builds it, with its GARRERIAMain.
+    public class Service
+    {
+        public readonly TimeCalculate TimeCalculate = new TimeCalculate();
+
+        public GARRERIAMain Main
+        {
+            get { return (GARRERIAMain)Field("mainSystem"); }
+        }
+
+        public object Field(string name)
+        {
+            return typeof(TimeCalculate).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TimeCalculate);
+        }
+
+        public void Invoke(string method, params object[] args)
+        {
+            try
+            {
+                typeof(TimeCalculate).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(TimeCalculate, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        // Puts one schedule row at the database server's current minute (the whole row can be set through columns),
+        // runs CalculateTimekeeping as a timer tick does, and removes the row again. Returns the run-log rows it wrote.
+        public DataTable RunScheduled(string menuReportId, params object[] columnValues)
+        {
+            DateTime now = Db.Now();
+            if (now.Second >= 55)
+            {
+                Thread.Sleep((61 - now.Second) * 1000);
+            }
+            int lastLogId = Convert.ToInt32(Db.Scalar("SELECT COALESCE(MAX(ID), 0) FROM HR_CALCULATE_TIMER_LOG"));
+            Db.Exec("DELETE FROM HR_CALCULATE_TIMER");
+            StringBuilder columns = new StringBuilder("MENU_REPORT_ID, REPORT_TIME");
+            StringBuilder values = new StringBuilder("@menu, LOCALTIMESTAMP");
+            List<object> parameters = new List<object> { "menu", menuReportId };
+            for (int i = 0; i < columnValues.Length; i += 2)
+            {
+                columns.Append(", ").Append(columnValues[i]);
+                values.Append(", @p").Append(i);
+                parameters.Add("p" + i);
+                parameters.Add(columnValues[i + 1]);
+            }
+            Db.Exec("INSERT INTO HR_CALCULATE_TIMER (" + columns + ") VALUES (" + values + ")", parameters.ToArray());
+            try
+            {
+                ((GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer)Field("calculator")).LoadDataForServiceCalculate();
+                TimeCalculate.CalculateTimekeeping();
+            }
+            finally
+            {
+                Db.Exec("DELETE FROM HR_CALCULATE_TIMER");
+            }
+            return Db.Table("SELECT * FROM HR_CALCULATE_TIMER_LOG WHERE ID > @id ORDER BY ID", "id", lastLogId);
+        }
+    }
+
+    // A local SMTP server on the port of the system variable MailServerPort; keeps every message it receives.
+    public class SmtpSink : IDisposable
+    {
+        public class Message
+        {
+            public List<string> Recipients = new List<string>();
+            public string Data = string.Empty;
+        }
+
+        private readonly TcpListener listener;
+        private readonly Thread thread;
+        public readonly List<Message> Messages = new List<Message>();
+
+        public SmtpSink(int port = 2525)
+        {
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            thread = new Thread(Serve) { IsBackground = true };
+            thread.Start();
+        }
+
+        public List<Message> To(string address)
+        {
+            lock (Messages)
+            {
+                return Messages.FindAll(m => m.Recipients.Exists(r => r.Equals(address, StringComparison.OrdinalIgnoreCase)));
+            }
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                while (true)
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        Session(client);
+                    }
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }
+
+        private void Session(TcpClient client)
+        {
+            NetworkStream stream = client.GetStream();
+            StreamReader reader = new StreamReader(stream, Encoding.UTF8);
+            StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false)) { NewLine = "\r\n", AutoFlush = true };
+            writer.WriteLine("220 localhost ready");
+            Message message = new Message();
+            string line;
+            while ((line = reader.ReadLine()) != null)
+            {
+                string verb = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line.ToUpperInvariant();
+                if (verb == "RCPT")
+                {
+                    message.Recipients.Add(line.Substring(line.IndexOf(':') + 1).Trim().Trim('<', '>'));
+                    writer.WriteLine("250 OK");
+                }
+                else if (verb == "DATA")
+                {
+                    writer.WriteLine("354 End data with <CR><LF>.<CR><LF>");
+                    StringBuilder data = new StringBuilder();
+                    while ((line = reader.ReadLine()) != null && line != ".")
+                    {
+                        data.AppendLine(line);
+                    }
+                    message.Data = data.ToString();
+                    lock (Messages)
+                    {
+                        Messages.Add(message);
+                    }
+                    message = new Message();
+                    writer.WriteLine("250 OK");
+                }
+                else if (verb == "QUIT")
+                {
+                    writer.WriteLine("221 Bye");
+                    return;
+                }
+                else
+                {
+                    writer.WriteLine("250 OK");
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+        }
+    }
+}
