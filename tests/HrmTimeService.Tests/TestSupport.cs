@@ -16,10 +16,54 @@ using Xunit;
 
 namespace HrmTimeService.Tests
 {
-    // The test database: the one the service's App.config names.
+    // The test database: the one the service's App.config names, or the same database on the PostgreSQL server
+    // that runs under faketime (port 5433), whose date a test can move.
     public static class Db
     {
-        public const string ConnectionString = "Host=127.0.0.1;Port=5432;Database=hrm;Username=hrm;Password=hrm";
+        public const int FakeTimePort = 5433;
+        public const string FakeTimeFile = "/tmp/hrm_faketime";
+        public static int Port = 5432;
+
+        public static string ConnectionString
+        {
+            get
+            {
+                NpgsqlConnectionStringBuilder builder = new NpgsqlConnectionStringBuilder(System.Configuration.ConfigurationManager
+                    .OpenExeConfiguration(typeof(TimeCalculate).Assembly.Location).ConnectionStrings.ConnectionStrings["HrmDatabase"].ConnectionString);
+                builder.Port = Port;
+                return builder.ConnectionString;
+            }
+        }
+
+        // Moves the faketime server's clock to the next day whose day of month is day, and the tests to that server.
+        public static IDisposable UseFakeTimeDay(int day)
+        {
+            Port = FakeTimePort;
+            File.WriteAllText(FakeTimeFile, "+0d");
+            DateTime today = Now().Date;
+            int offset = 0;
+            while (today.AddDays(offset).Day != day)
+            {
+                offset++;
+            }
+            File.WriteAllText(FakeTimeFile, "+" + offset + "d");
+            return new Restore(() => { File.WriteAllText(FakeTimeFile, "+0d"); Port = 5432; });
+        }
+
+        private class Restore : IDisposable
+        {
+            private readonly Action action;
+
+            public Restore(Action action)
+            {
+                this.action = action;
+            }
+
+            public void Dispose()
+            {
+                action();
+            }
+        }
 
         public static void Exec(string sql, params object[] nameValues)
         {
@@ -78,10 +122,20 @@ namespace HrmTimeService.Tests
         }
     }
 
-    // The service as ServiceLauncher builds it, with its GARRERIAMain.
+    // The service as ServiceLauncher builds it, with its GARRERIAMain; on the faketime server when Db.Port says so.
     public class Service
     {
         public readonly TimeCalculate TimeCalculate = new TimeCalculate();
+
+        public Service()
+        {
+            if (Db.Port != 5432)
+            {
+                typeof(GARRERIAMain).GetProperty("DbMain").SetValue(Main, new GARRERIA.Base.Database.DbMain(Db.ConnectionString, NpgsqlFactory.Instance));
+                Main.SystemVars.LoadData();
+                ((GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer)Field("calculator")).LoadDataForServiceCalculate();
+            }
+        }
 
         public GARRERIAMain Main
         {
@@ -153,8 +207,9 @@ namespace HrmTimeService.Tests
         private readonly Thread thread;
         public readonly List<Message> Messages = new List<Message>();
 
-        public SmtpSink(int port = 2525)
+        public SmtpSink()
         {
+            int port = Convert.ToInt32(Db.Scalar("SELECT VALUE_FIELD FROM SYS_VARIABLES WHERE KEY_FIELD = 'MailServerPort'"));
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true };
