@@ -147,6 +147,13 @@ namespace HrmTimeService.Tests
             return typeof(TimeCalculate).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TimeCalculate);
         }
 
+        // OnStart as the service host calls it; the test then drives the ticks itself.
+        public void Start()
+        {
+            Invoke("OnStart", new object[] { new string[0] });
+            ((System.Timers.Timer)Field("scheduleTimer")).Stop();
+        }
+
         public void Invoke(string method, params object[] args)
         {
             try
@@ -159,7 +166,7 @@ namespace HrmTimeService.Tests
             }
         }
 
-        // Puts one schedule row at the database server's current minute (the whole row can be set through columns),
+        // Puts one schedule row at the database server's current minute (other columns set through "COLUMN", value pairs),
         // runs CalculateTimekeeping as a timer tick does, and removes the row again. Returns the run-log rows it wrote.
         public DataTable RunScheduled(string menuReportId, params object[] columnValues)
         {
@@ -170,17 +177,11 @@ namespace HrmTimeService.Tests
             }
             int lastLogId = Convert.ToInt32(Db.Scalar("SELECT COALESCE(MAX(ID), 0) FROM HR_CALCULATE_TIMER_LOG"));
             Db.Exec("DELETE FROM HR_CALCULATE_TIMER");
-            StringBuilder columns = new StringBuilder("MENU_REPORT_ID, REPORT_TIME");
-            StringBuilder values = new StringBuilder("@menu, LOCALTIMESTAMP");
-            List<object> parameters = new List<object> { "menu", menuReportId };
+            object id = Db.Scalar("INSERT INTO HR_CALCULATE_TIMER (MENU_REPORT_ID, REPORT_TIME) VALUES (@menu, LOCALTIMESTAMP) RETURNING ID", "menu", menuReportId);
             for (int i = 0; i < columnValues.Length; i += 2)
             {
-                columns.Append(", ").Append(columnValues[i]);
-                values.Append(", @p").Append(i);
-                parameters.Add("p" + i);
-                parameters.Add(columnValues[i + 1]);
+                Db.Exec("UPDATE HR_CALCULATE_TIMER SET " + columnValues[i] + " = @v WHERE ID = @id", "v", columnValues[i + 1], "id", id);
             }
-            Db.Exec("INSERT INTO HR_CALCULATE_TIMER (" + columns + ") VALUES (" + values + ")", parameters.ToArray());
             try
             {
                 ((GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer)Field("calculator")).LoadDataForServiceCalculate();
