@@ -26,7 +26,7 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
 
     public static class Dm_Conmands_List
     {
-        public const string DELETE_USERINFO = "DELETE_USERINFO";
+        public const string DELETE_USERINFO = "DATA DELETE USERINFO PIN={0}";
     }
 }
 

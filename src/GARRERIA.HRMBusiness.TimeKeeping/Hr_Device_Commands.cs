@@ -5,35 +5,45 @@ using GARRERIA.Base.Systems;
 
 namespace GARRERIA.HRMBusiness.TimeKeeping
 {
-    public class Hr_Device_Commands
+    // The queue of commands for the time clocks. isLoad: load the queue in the constructor; else start from an empty table.
+    public class Hr_Device_Commands : BusinessBase
     {
-        public Hr_Device_Commands(GARRERIAMain mainSystem, bool isLoad)
+        public Hr_Device_Commands(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "HR_DEVICE_COMMANDS", "DEVICE_COMMANDS_ID")
         {
-            throw new NotImplementedException();
+            if (isLoad)
+            {
+                LoadData();
+            }
+            else
+            {
+                LoadData(mainSystem.DbMain.GetSqlStringCommand(SelectCommandText + " WHERE 1 = 0"));
+            }
         }
 
         public int Device_commands_id { get; set; }
         public string SerialNumber { get; set; }
         public string Commands { get; set; }
 
+        // The next free command id after id and after every id already in the queue.
         public int Load_Device_commands_id(int id)
         {
-            throw new NotImplementedException();
+            object maxId = mainSystem.DbMain.ExecuteScalar(mainSystem.DbMain.GetSqlStringCommand("SELECT MAX(DEVICE_COMMANDS_ID) FROM HR_DEVICE_COMMANDS"));
+            return Math.Max(id, maxId == null ? 0 : Convert.ToInt32(maxId)) + 1;
         }
 
+        // command is a Dm_Conmands_List text with the places {0} = employee id, {1}..{9} = the other arguments.
         public string Command_Str(string command, string employeeId, string a, string b, string c, string d, string e, int n, string f, string g)
         {
-            throw new NotImplementedException();
+            return string.Format(command, employeeId, a, b, c, d, e, n, f, g);
         }
 
-        public DataRow AddNew()
+        public new DataRow AddNew()
         {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateData()
-        {
-            throw new NotImplementedException();
+            DataRow row = base.AddNew();
+            row["DEVICE_COMMANDS_ID"] = Device_commands_id;
+            row["SERIAL_NUMBER"] = SerialNumber;
+            row["COMMANDS"] = Commands;
+            return row;
         }
     }
 }
