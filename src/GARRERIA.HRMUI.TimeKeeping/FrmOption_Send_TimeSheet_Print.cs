@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using GARRERIA.Base.Systems;
-using GARRERIA.Base.Utilities;
 using GARRERIA.HRMBusiness.TimeKeeping;
 using GARRERIA.ShareBusiness.HR;
 
@@ -99,12 +98,7 @@ namespace GARRERIA.HRMUI.TimeKeeping
         private static void Send(GARRERIAMain mainSystem, string from, string to, string subject, string body, ref string failures,
             ref string resultList, ref int resultCount)
         {
-            string result = from.Trim().Length == 0
-                ? Sys_SendMail.SendEmail(mainSystem, Sys_SendMail.ToAddressList(to), null, null, subject, body, null)
-                : Sys_SendMail.SendEmail(Sys_SendMail.ToAddressList(to), null, null, subject, body, null, mainSystem.SystemVars["MailServerIP"].ToString(),
-                    mainSystem.SystemVars["MailServerPort"].ToString(), Functions.Decrypt(mainSystem.SystemVars["MailServerPassword"].ToString()),
-                    Convert.ToInt16(mainSystem.SystemVars["EnableSsl"].ToString()), Convert.ToInt32(mainSystem.SystemVars["Timeout"].ToString()),
-                    Convert.ToBoolean(mainSystem.SystemVars["StartTimeTLS"].ToString()), from.Trim());
+            string result = Sys_SendMail.SendEmail(mainSystem, Sys_SendMail.ToAddressList(to), null, null, subject, body, null, from.Trim());
             if (result.Length == 0)
             {
                 resultCount++;

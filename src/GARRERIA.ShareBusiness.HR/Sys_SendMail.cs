@@ -55,9 +55,10 @@ namespace GARRERIA.ShareBusiness.HR
             return addresses;
         }
 
-        // Sends with the mail settings of the system variables; returns "" when sent, else the failure text.
+        // Sends with the mail settings of the system variables (from ReplyAddress unless fromAddress is given);
+        // returns "" when sent, else the failure text.
         public static string SendEmail(GARRERIAMain mainSystem, List<MailAddress> to, List<MailAddress> cc, List<MailAddress> bcc,
-            string subject, string htmlBody, AlternateView view)
+            string subject, string htmlBody, AlternateView view, string fromAddress = null)
         {
             try
             {
@@ -65,7 +66,8 @@ namespace GARRERIA.ShareBusiness.HR
                     mainSystem.SystemVars["MailServerIP"].ToString(), mainSystem.SystemVars["MailServerPort"].ToString(),
                     Functions.Decrypt(mainSystem.SystemVars["MailServerPassword"].ToString()),
                     Convert.ToInt16(mainSystem.SystemVars["EnableSsl"].ToString()), Convert.ToInt32(mainSystem.SystemVars["Timeout"].ToString()),
-                    Convert.ToBoolean(mainSystem.SystemVars["StartTimeTLS"].ToString()), mainSystem.SystemVars["ReplyAddress"].ToString());
+                    Convert.ToBoolean(mainSystem.SystemVars["StartTimeTLS"].ToString()),
+                    string.IsNullOrEmpty(fromAddress) ? mainSystem.SystemVars["ReplyAddress"].ToString() : fromAddress);
             }
             catch (Exception ex)
             {
