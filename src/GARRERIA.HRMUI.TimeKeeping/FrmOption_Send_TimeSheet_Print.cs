@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
-using System.Net;
-using System.Text;
 using GARRERIA.Base.Systems;
 using GARRERIA.HRMBusiness.TimeKeeping;
 using GARRERIA.ShareBusiness.HR;
@@ -13,9 +10,6 @@ namespace GARRERIA.HRMUI.TimeKeeping
 {
     public partial class FrmOption_Send_TimeSheet_Print
     {
-        private static readonly string[] SheetColumns = { "EMPLOYEE_ID", "WORK_DATE", "SHIFT_ID", "TIME_IN", "TIME_OUT", "LATE_MINUTES", "EARLY_MINUTES", "WORK_HOURS", "IS_ABSENT" };
-        private static readonly string[] SheetHeaders = { "Mã NV", "Ngày", "Ca", "Giờ vào", "Giờ ra", "Đi muộn (phút)", "Về sớm (phút)", "Số giờ công", "Vắng" };
-
         private readonly GARRERIAMain mainSystem;
         private readonly Hr_Time_Work_V3 timeWork;
 
@@ -37,30 +31,6 @@ namespace GARRERIA.HRMUI.TimeKeeping
             return Send_Sheet(mainSystem, timeWork.DataTable, date, sendEmployee, sendManager, true, email, sendTo, ref resultList, ref resultCount);
         }
 
-        // The day-sheet rows (columns of HR_TIME_WORK) as an HTML table under a title.
-        public static string TimeSheet_Html(string title, IEnumerable<DataRow> rows)
-        {
-            StringBuilder html = new StringBuilder("<html><body><h3>" + WebUtility.HtmlEncode(title) + "</h3><table border=\"1\" cellpadding=\"4\"><tr>");
-            foreach (string header in SheetHeaders)
-            {
-                html.Append("<th>").Append(WebUtility.HtmlEncode(header)).Append("</th>");
-            }
-            html.Append("</tr>");
-            foreach (DataRow row in rows)
-            {
-                html.Append("<tr>");
-                foreach (string column in SheetColumns)
-                {
-                    object value = row[column];
-                    string text = value is DateTime ? ((DateTime)value).ToString(column == "WORK_DATE" ? "dd/MM/yyyy" : "HH:mm")
-                        : value is decimal ? ((decimal)value).ToString("0.00", CultureInfo.InvariantCulture) : value.ToString();
-                    html.Append("<td>").Append(WebUtility.HtmlEncode(text)).Append("</td>");
-                }
-                html.Append("</tr>");
-            }
-            return html.Append("</table></body></html>").ToString();
-        }
-
         // Mails the day sheets of date: each employee his own line (sendEmployee), each manager (HR_EMPLOYEE.MANAGER_ID) the lines
         // of his employees (sendManager), the whole sheet to sendTo (sendHrAdmin); from email when set.
         // resultCount / resultList = the mails sent and their recipients; returns the failures, "" when all went.
@@ -68,9 +38,7 @@ namespace GARRERIA.HRMUI.TimeKeeping
             bool sendHrAdmin, string email, string sendTo, ref string resultList, ref int resultCount)
         {
             DataRow[] rows = sheets.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted && ((DateTime)r["WORK_DATE"]).Date == date.Date).ToArray();
-            DataTable employees = mainSystem.DbMain.LoadDataTable(
-                mainSystem.DbMain.GetSqlStringCommand("SELECT EMPLOYEE_ID, FULLNAME, EMAIL, MANAGER_ID FROM HR_EMPLOYEE"), "HR_EMPLOYEE");
-            employees.PrimaryKey = new DataColumn[] { employees.Columns["EMPLOYEE_ID"] };
+            DataTable employees = Load_Employees(mainSystem);
             string subject = "Bảng công ngày " + date.ToString("dd/MM/yyyy");
             Func<object, DataRow> find = id => id == null || id == DBNull.Value ? null : employees.Rows.Find(id);
             List<Tuple<DataRow, DataRow[]>> mails = new List<Tuple<DataRow, DataRow[]>>();
@@ -85,12 +53,12 @@ namespace GARRERIA.HRMUI.TimeKeeping
             string failures = string.Empty;
             foreach (Tuple<DataRow, DataRow[]> mail in mails.Where(m => m.Item1 != null && m.Item1["EMAIL"].ToString().Trim().Length > 0))
             {
-                Send(mainSystem, email, mail.Item1["EMAIL"].ToString(), subject, TimeSheet_Html(subject + " - " + mail.Item1["FULLNAME"], mail.Item2),
+                Send(mainSystem, email, mail.Item1["EMAIL"].ToString(), subject, Sheet_Html(subject + " - " + mail.Item1["FULLNAME"], mail.Item2, employees),
                     ref failures, ref resultList, ref resultCount);
             }
             if (sendHrAdmin && sendTo.Trim().Length > 0 && rows.Length > 0)
             {
-                Send(mainSystem, email, sendTo, subject, TimeSheet_Html(subject, rows), ref failures, ref resultList, ref resultCount);
+                Send(mainSystem, email, sendTo, subject, Sheet_Html(subject, rows, employees), ref failures, ref resultList, ref resultCount);
             }
             return failures;
         }

@@ -20,13 +20,13 @@ namespace GARRERIA.HRMUI.TimeKeeping
             sheets.LoadData();
             string subject = "Báo cáo chấm công ngày " + day.ToString("dd/MM/yyyy");
             return Sys_SendMail.SendEmail(mainSystem, Sys_SendMail.ToAddressList(scheduleRow["EMAIL_TO"].ToString()), null, null, subject,
-                Sheet_Html(subject, sheets.DataTable.Select(), Load_Employees(mainSystem)), null);
+                Sheet_Html(subject, sheets.DataTable.Select(), Load_Employees(mainSystem)), null, scheduleRow["EMAIL"].ToString());
         }
 
         internal static DataTable Load_Employees(GARRERIAMain mainSystem)
         {
             DataTable employees = mainSystem.DbMain.LoadDataTable(mainSystem.DbMain.GetSqlStringCommand(
-                "SELECT EMPLOYEE_ID, FULLNAME, EMAIL FROM HR_EMPLOYEE ORDER BY EMPLOYEE_ID"), "HR_EMPLOYEE");
+                "SELECT EMPLOYEE_ID, FULLNAME, EMAIL, MANAGER_ID FROM HR_EMPLOYEE ORDER BY EMPLOYEE_ID"), "HR_EMPLOYEE");
             employees.PrimaryKey = new DataColumn[] { employees.Columns["EMPLOYEE_ID"] };
             return employees;
         }

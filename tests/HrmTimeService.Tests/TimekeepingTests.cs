@@ -137,15 +137,15 @@ namespace HrmTimeService.Tests
 
                     Assert_Sheets(today);
                     string mine = Body(Assert.Single(smtp.To("tk1@localhost")));
-                    Assert.Contains("<td>TK1</td><td>" + today.ToString("dd/MM/yyyy") + "</td><td>HC</td><td>08:10</td><td>17:30</td><td>10</td><td>0</td><td>8.83</td><td>0</td>", mine);
+                    Assert.Contains("<td>" + today.ToString("dd/MM/yyyy") + "</td><td>TK1 - TK1</td><td>08:10</td><td>17:30</td><td>10</td><td>0</td><td>8.83</td>", mine);
                     Assert.DoesNotContain("TK2", mine);
-                    Assert.Contains("<td>30</td><td>8.50</td>", Body(Assert.Single(smtp.To("tk2@localhost"))));
+                    Assert.Contains("<td>30</td><td>8.5</td>", Body(Assert.Single(smtp.To("tk2@localhost"))));
                     Assert.Equal(2, smtp.To("tkm@localhost").Count);
-                    Assert.Contains(smtp.To("tkm@localhost"), m => Body(m).Contains("<td>TK1</td>") && Body(m).Contains("<td>TK2</td>") && !Body(m).Contains("<td>TKM</td>"));
+                    Assert.Contains(smtp.To("tkm@localhost"), m => Body(m).Contains("<td>TK1 - TK1</td>") && Body(m).Contains("<td>TK2 - TK2</td>") && !Body(m).Contains("<td>TKM - TKM</td>"));
                     SmtpSink.Message sheet = Assert.Single(smtp.To("hr-sheet@localhost"));
                     Assert.Contains("From: timekeeping@localhost", sheet.Data);
-                    Assert.Contains("<td>TKM</td>", Body(sheet));
-                    Assert.Contains("<td>TK2</td>", Body(sheet));
+                    Assert.Contains("<td>TKM - TKM</td>", Body(sheet));
+                    Assert.Contains("<td>TK2 - TK2</td>", Body(sheet));
                     Assert.Contains(log.Rows.Cast<DataRow>(), r => r["RESULT4"].ToString().StartsWith("Gửi hôm nay: ") && r["RESULT4"].ToString().Contains("hr-sheet@localhost"));
                 }
             }
@@ -174,7 +174,7 @@ namespace HrmTimeService.Tests
                     Assert_Sheets(today);
                     Assert.Contains(log.Rows.Cast<DataRow>(), r => r["RESULT1"].ToString().Contains("Đã tính công ngày " + today.ToString("dd/MM/yyyy")));
                     Assert.Equal(2, smtp.To("hr-sheet@localhost").Count);
-                    Assert.Contains(smtp.To("hr-sheet@localhost"), m => Body(m).Contains("<td>TK1</td><td>" + today.ToString("dd/MM/yyyy") + "</td><td>HC</td><td>08:10</td>"));
+                    Assert.Contains(smtp.To("hr-sheet@localhost"), m => Body(m).Contains("<td>" + today.ToString("dd/MM/yyyy") + "</td><td>TK1 - TK1</td><td>08:10</td>"));
                     Assert.Empty(smtp.To("tk1@localhost"));
                     Assert.Equal(3, File.ReadAllLines(Path.Combine(folder, "10.9.9.2.txt")).Length);
                 }
