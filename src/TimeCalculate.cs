@@ -458,7 +458,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                         string value = List_Content_Send;
                                                         string[] array = List_Content_Send.Split(new char[] { ',' });
                                                         string[] array2 = List_Content_Send.Split(new char[] { ',' });
-                                                        List_Content_Send = value.Replace(array[array2.Length - 2], "").Replace(",,", ",");
+                                                        List_Content_Send = value.Replace(array[array2.Length - 2], "").Replace(",,", ",").TrimStart(',');
                                                     }
                                                 }
 
@@ -1173,7 +1173,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                             string value = List_Content_Send;
                                                             string[] array = List_Content_Send.Split(new char[] { ',' });
                                                             string[] array2 = List_Content_Send.Split(new char[] { ',' });
-                                                            List_Content_Send = value.Replace(array[array2.Length - 2], "").Replace(",,", ",");
+                                                            List_Content_Send = value.Replace(array[array2.Length - 2], "").Replace(",,", ",").TrimStart(',');
                                                         }
                                                     }
 

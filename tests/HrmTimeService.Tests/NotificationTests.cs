@@ -38,7 +38,7 @@ namespace HrmTimeService.Tests
         {
             Employee("NT01", "Nguyễn Văn An", "BIRTHDAY", today.AddYears(-30));
             Employee("NT02", "Trần Thị Bình", "CONTRACT_TYPE_CODE", "XDTH", "CONTRACT_TO_DATE", today.AddDays(10));
-            Employee("NT09", "Lê Văn Cường", "CONTRACT_TYPE_CODE", "XDTH", "CONTRACT_TO_DATE", today.AddDays(60));
+            Employee("NT00", "Lê Văn Cường", "CONTRACT_TYPE_CODE", "XDTH", "CONTRACT_TO_DATE", today.AddDays(60));
             Layout(9901, "<b>Hợp đồng sắp hết hạn</b>");
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "BIRTHDAY", "SUBJECT_NOTI", "Sinh nhật",
                 "SENDEMAIL_CONTENT", "Chúc mừng sinh nhật {Fullname}, ngày {Birthday}!");
@@ -53,7 +53,7 @@ namespace HrmTimeService.Tests
                 string contract = Mime(smtp.To("nt02@localhost").Single()).HtmlBody;
                 Assert.Contains("<b>Hợp đồng sắp hết hạn</b>", contract);
                 Assert.Contains(today.AddDays(10).ToString("dd/MM/yyyy"), contract);
-                Assert.DoesNotContain("NT09", contract);
+                Assert.DoesNotContain("NT00", contract);
                 Assert.Single(smtp.To("hr@localhost"));
                 Assert.Equal(2, smtp.Messages.Count);
                 Assert.Equal("NT01 BIRTHDAY 1|NT02 CONTRACT_EXP 1", Log("MANV || ' ' || NOTIFICATIONS_TYPE || ' ' || STATUS_EMAIL"));
