@@ -1,28 +1,33 @@
 using System;
 using System.Data;
+using System.Data.Common;
+using GARRERIA.Base.Classes;
 using GARRERIA.Base.Systems;
 
 namespace GARRERIA.HRMBusiness.Hr
 {
-    public class Hr_Employee_Leave_Plan_Detail
+    // Leave plan details: one row per employee and planned day.
+    public class Hr_Employee_Leave_Plan_Detail : BusinessBase
     {
-        public Hr_Employee_Leave_Plan_Detail(GARRERIAMain mainSystem, bool isLoad)
+        public Hr_Employee_Leave_Plan_Detail(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "HR_EMPLOYEE_LEAVE_PLAN_DETAIL", "ID")
         {
-            throw new NotImplementedException();
+            if (isLoad)
+            {
+                LoadData();
+            }
         }
 
         public DateTime Start { get; set; }
         public DateTime End { get; set; }
-        public DataTable DataTable { get; private set; }
 
+        // The details whose day falls in Start..End.
         public void LoadDataByPeriodPlan()
         {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateData()
-        {
-            throw new NotImplementedException();
+            DbCommand command = mainSystem.DbMain.GetSqlStringCommand(
+                "SELECT * FROM HR_EMPLOYEE_LEAVE_PLAN_DETAIL WHERE FDATE BETWEEN :P_START AND :P_END ORDER BY ID");
+            mainSystem.DbMain.AddInParameter(command, "P_START", DbType.Date, Start);
+            mainSystem.DbMain.AddInParameter(command, "P_END", DbType.Date, End);
+            LoadData(command);
         }
     }
 }

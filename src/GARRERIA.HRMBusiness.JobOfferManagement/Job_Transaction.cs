@@ -1,13 +1,17 @@
-using System;
+using GARRERIA.Base.Classes;
 using GARRERIA.Base.Systems;
 
 namespace GARRERIA.HRMBusiness.JobOfferManagement
 {
-    public class Job_Transaction
+    public class Job_Transaction : BusinessBase
     {
-        public Job_Transaction(GARRERIAMain mainSystem, bool isLoad)
+        // isLoad: load the job transactions at once.
+        public Job_Transaction(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "JOB_TRANSACTION", "ID")
         {
-            throw new NotImplementedException();
+            if (isLoad)
+            {
+                LoadData();
+            }
         }
     }
 }

@@ -1,0 +1,63 @@
+-- Leave, leave plan, permission approval and business trips.
+
+-- Leave rows: one per employee, day (FDATE) and half day (LOT_HR_STATUS = LOT1 morning / LOT2 afternoon).
+-- An application is the rows of one employee with the same period DAY_START..DAY_END; FR_KEY = the leave plan of rows made from it.
+CREATE TABLE IF NOT EXISTS HR_EMPLOYEE_LEAVE (
+    ID              SERIAL PRIMARY KEY,
+    EMPLOYEE_ID     VARCHAR(50) NOT NULL,
+    FDATE           DATE NOT NULL,
+    LOT_HR_STATUS   VARCHAR(10) NOT NULL,
+    LEAVE_TYPE_CODE VARCHAR(20),
+    NUMBER_OF_DAY   NUMERIC(4,2) DEFAULT 0.5,
+    FR_KEY          INTEGER,
+    DAY_START       DATE,
+    DAY_END         DATE,
+    NGAY_APPLY      DATE DEFAULT CURRENT_DATE,
+    LEAVE_STATUS    VARCHAR(20) DEFAULT 'APPROVED',
+    UNIQUE (EMPLOYEE_ID, FDATE, LOT_HR_STATUS)
+);
+
+-- Leave plan details: NOON 0 = whole day (with OVER_TIME = 1), 1 = morning, 2 = afternoon.
+CREATE TABLE IF NOT EXISTS HR_EMPLOYEE_LEAVE_PLAN_DETAIL (
+    ID            SERIAL PRIMARY KEY,
+    NVIEC_PLAN_ID INTEGER NOT NULL,
+    EMPLOYEE_ID   VARCHAR(50) NOT NULL,
+    FDATE         DATE NOT NULL,
+    NOON          SMALLINT NOT NULL DEFAULT 0,
+    OVER_TIME     SMALLINT NOT NULL DEFAULT 0,
+    STATUS        VARCHAR(20) DEFAULT 'NEW'
+);
+
+-- Permissions waiting for approval (TYPE_PERMISSION 'TK' = timekeeping; STATUS_ID PENDING / APPROVED).
+CREATE TABLE IF NOT EXISTS HR_EMPLOYEE_PERMISSION_APPROVAL (
+    ID              SERIAL PRIMARY KEY,
+    EMPLOYEE_ID     VARCHAR(50) NOT NULL,
+    DAY_START       TIMESTAMP NOT NULL,
+    DAY_END         TIMESTAMP,
+    TYPE_PERMISSION VARCHAR(20) DEFAULT 'TK',
+    STATUS_ID       VARCHAR(20) DEFAULT 'PENDING',
+    COMMENTS        VARCHAR(500),
+    APPROVED_DATE   TIMESTAMP
+);
+
+-- Business trips; IS_END = 1 once the trip is closed.
+CREATE TABLE IF NOT EXISTS HR_EMPLOYEE_TRAVEL_BUSSINESS_DETAIL (
+    ID          SERIAL PRIMARY KEY,
+    EMPLOYEE_ID VARCHAR(50) NOT NULL,
+    DAY_START   TIMESTAMP,
+    DAY_END     TIMESTAMP,
+    IS_END      INTEGER NOT NULL DEFAULT 0,
+    END_DATE    TIMESTAMP
+);
+
+CREATE TABLE IF NOT EXISTS JOB_TRANSACTION (
+    ID          SERIAL PRIMARY KEY,
+    TRAN_STATUS VARCHAR(20)
+);
+
+-- WORK_ON_DAYS_IN_WEEK: leave type codes of the morning and afternoon rows made from a leave plan.
+INSERT INTO SYS_VARIABLES (KEY_FIELD, VALUE_FIELD) VALUES
+    ('NUMBER_DAY_APPROVED_LEAVE_ABOUT', '1'),
+    ('NUMBER_DAY_APPROVED_LEAVE_ABOUT_DX', '3'),
+    ('WORK_ON_DAYS_IN_WEEK', 'P;P')
+ON CONFLICT (KEY_FIELD) DO NOTHING;
