@@ -12,6 +12,8 @@ namespace HrmTimeService.Tests
             Db.Exec("DELETE FROM HR_EMPLOYEE_LEAVE_PLAN_DETAIL WHERE EMPLOYEE_ID LIKE 'LV_%'");
             Db.Exec("DELETE FROM HR_EMPLOYEE_PERMISSION_APPROVAL WHERE EMPLOYEE_ID LIKE 'LV_%'");
             Db.Exec("DELETE FROM HR_EMPLOYEE_TRAVEL_BUSSINESS_DETAIL WHERE EMPLOYEE_ID LIKE 'LV_%'");
+            Db.Exec("DELETE FROM HR_TIME_WORK WHERE EMPLOYEE_ID LIKE 'LV_%'");
+            Db.Exec("DELETE FROM HR_EMPLOYEE WHERE EMPLOYEE_ID LIKE 'LV_%'");
         }
 
         // One leave application: a row per day (morning) from CURRENT_DATE + from to CURRENT_DATE + to, applied `applied` days ago.
@@ -34,6 +36,7 @@ namespace HrmTimeService.Tests
             try
             {
                 Db.SetSystemVariable("NUMBER_DAY_APPROVED_LEAVE_ABOUT", "2");
+                Db.Exec("INSERT INTO HR_EMPLOYEE (EMPLOYEE_ID, SHIFT_ID) VALUES ('LV_A1', 'HC')");
                 Apply("LV_A1", 1, 3, 5);
                 Apply("LV_A2", 2, 2, 5);
                 Apply("LV_A3", 3, 4, 0);
@@ -42,6 +45,7 @@ namespace HrmTimeService.Tests
                 Assert.Equal("AUTO_APPROVED_LEAVE thành công", log.Rows[0]["RESULT1"]);
                 Assert.Equal(4, Count("HR_EMPLOYEE_LEAVE WHERE EMPLOYEE_ID IN ('LV_A1', 'LV_A2') AND LEAVE_STATUS = 'APPROVED'"));
                 Assert.Equal(4, Count("HR_EMPLOYEE_LEAVE WHERE EMPLOYEE_ID IN ('LV_A3', 'LV_A4') AND LEAVE_STATUS = 'WAIT'"));
+                Assert.Equal("2", Db.Scalar("SELECT STRING_AGG(CAST(WORK_DATE - CURRENT_DATE AS TEXT), ',') FROM HR_TIME_WORK WHERE EMPLOYEE_ID = 'LV_A1'"));
             }
             finally
             {
@@ -57,6 +61,7 @@ namespace HrmTimeService.Tests
             try
             {
                 Db.SetSystemVariable("NUMBER_DAY_APPROVED_LEAVE_ABOUT_DX", "3");
+                Db.Exec("INSERT INTO HR_EMPLOYEE (EMPLOYEE_ID, SHIFT_ID) VALUES ('LV_D1', 'HC')");
                 Apply("LV_D1", 5, 6, 1);
                 Apply("LV_D2", 10, 11, 10);
                 Db.Exec("UPDATE HR_EMPLOYEE_LEAVE SET NGAY_APPLY = CURRENT_DATE - 3 WHERE EMPLOYEE_ID = 'LV_D2' AND FDATE = CURRENT_DATE + 11");
@@ -65,6 +70,7 @@ namespace HrmTimeService.Tests
                 Assert.Equal("AUTO_APPROVED_LEAVE thành công", log.Rows[0]["RESULT1"]);
                 Assert.Equal(4, Count("HR_EMPLOYEE_LEAVE WHERE EMPLOYEE_ID IN ('LV_D1', 'LV_D2') AND LEAVE_STATUS = 'APPROVED'"));
                 Assert.Equal(2, Count("HR_EMPLOYEE_LEAVE WHERE EMPLOYEE_ID = 'LV_D3' AND LEAVE_STATUS = 'WAIT'"));
+                Assert.Equal("5,6,10,11", Db.Scalar("SELECT STRING_AGG(CAST(WORK_DATE - CURRENT_DATE AS TEXT), ',' ORDER BY WORK_DATE) FROM HR_TIME_WORK WHERE EMPLOYEE_ID = 'LV_D1'"));
             }
             finally
             {
