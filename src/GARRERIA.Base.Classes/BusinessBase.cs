@@ -37,6 +37,12 @@ namespace GARRERIA.Base.Classes
             DataTable = mainSystem.DbMain.LoadDataTable(command, TableName);
         }
 
+        // Loads no row: the table's columns only, for AddNew.
+        protected DbCommand EmptyCommand()
+        {
+            return mainSystem.DbMain.GetSqlStringCommand("SELECT * FROM " + TableName + " WHERE 1 = 0");
+        }
+
         public DataRow AddNew()
         {
             DataRow row = DataTable.NewRow();

@@ -22,7 +22,7 @@ namespace GARRERIA.HRMBusiness.HR
             }
             else if (isNew)
             {
-                Load(mainSystem.DbMain.GetSqlStringCommand("SELECT * FROM HR_EMPLOYEE_LEAVE WHERE 1 = 0"));
+                Load(EmptyCommand());
             }
         }
 

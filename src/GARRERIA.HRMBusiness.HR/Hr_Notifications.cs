@@ -111,7 +111,7 @@ namespace GARRERIA.HRMBusiness.HR
     {
         public Hr_Notifications_Log(GARRERIAMain mainSystem) : base(mainSystem, "HR_NOTIFICATIONS_LOG", "ID")
         {
-            LoadData(mainSystem.DbMain.GetSqlStringCommand("SELECT * FROM HR_NOTIFICATIONS_LOG WHERE 1 = 0"));
+            LoadData(EmptyCommand());
         }
 
         public DateTime Start_day { get; set; }

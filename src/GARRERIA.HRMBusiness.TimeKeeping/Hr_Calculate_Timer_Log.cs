@@ -20,7 +20,7 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
             }
             else
             {
-                LoadData(mainSystem.DbMain.GetSqlStringCommand("SELECT * FROM HR_CALCULATE_TIMER_LOG WHERE 1 = 0"));
+                LoadData(EmptyCommand());
             }
         }
 

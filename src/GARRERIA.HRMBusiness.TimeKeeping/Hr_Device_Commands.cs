@@ -16,7 +16,7 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
             }
             else
             {
-                LoadData(mainSystem.DbMain.GetSqlStringCommand(SelectCommandText + " WHERE 1 = 0"));
+                LoadData(EmptyCommand());
             }
         }
 
