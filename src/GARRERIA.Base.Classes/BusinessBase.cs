@@ -20,6 +20,13 @@ namespace GARRERIA.Base.Classes
             KeyColumns = keyColumns;
         }
 
+        // isLoad: load the rows in the constructor; else start from an empty table.
+        protected BusinessBase(GARRERIAMain mainSystem, bool isLoad, string tableName, params string[] keyColumns)
+            : this(mainSystem, tableName, keyColumns)
+        {
+            LoadData(isLoad ? mainSystem.DbMain.GetSqlStringCommand(SelectCommandText) : EmptyCommand());
+        }
+
         public DataTable DataTable { get; protected set; }
 
         protected virtual string SelectCommandText

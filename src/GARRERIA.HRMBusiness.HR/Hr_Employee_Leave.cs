@@ -70,12 +70,8 @@ namespace GARRERIA.HRMBusiness.HR
 
     public class Hr_Employee_Permission_Approval : BusinessBase
     {
-        public Hr_Employee_Permission_Approval(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "HR_EMPLOYEE_PERMISSION_APPROVAL", "ID")
+        public Hr_Employee_Permission_Approval(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, isLoad, "HR_EMPLOYEE_PERMISSION_APPROVAL", "ID")
         {
-            if (isLoad)
-            {
-                LoadData();
-            }
         }
 
         public DateTime Day_Start { get; set; }
@@ -115,12 +111,8 @@ namespace GARRERIA.HRMBusiness.HR
 
     public class Hr_Employee_Travel_Bussiness_Detail : BusinessBase
     {
-        public Hr_Employee_Travel_Bussiness_Detail(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "HR_EMPLOYEE_TRAVEL_BUSSINESS_DETAIL", "ID")
+        public Hr_Employee_Travel_Bussiness_Detail(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, isLoad, "HR_EMPLOYEE_TRAVEL_BUSSINESS_DETAIL", "ID")
         {
-            if (isLoad)
-            {
-                LoadData();
-            }
         }
 
         // Ends the open trips whose DAY_END falls in start..end; true when any was ended.

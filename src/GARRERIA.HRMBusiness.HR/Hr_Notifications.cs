@@ -18,9 +18,8 @@ namespace GARRERIA.HRMBusiness.HR
     // The notification configuration (HR_NOTIFICATIONS_CONFIG), loaded on construction, and the senders of the notices.
     public class Hr_Notifications_Config : BusinessBase
     {
-        public Hr_Notifications_Config(GARRERIAMain mainSystem) : base(mainSystem, "HR_NOTIFICATIONS_CONFIG", "ID")
+        public Hr_Notifications_Config(GARRERIAMain mainSystem) : base(mainSystem, true, "HR_NOTIFICATIONS_CONFIG", "ID")
         {
-            LoadData();
         }
 
         protected override string SelectCommandText
@@ -109,9 +108,8 @@ namespace GARRERIA.HRMBusiness.HR
     // The notification log (HR_NOTIFICATIONS_LOG): LoadData reads the rows of Notifications_type from Start_day to End_day.
     public class Hr_Notifications_Log : BusinessBase
     {
-        public Hr_Notifications_Log(GARRERIAMain mainSystem) : base(mainSystem, "HR_NOTIFICATIONS_LOG", "ID")
+        public Hr_Notifications_Log(GARRERIAMain mainSystem) : base(mainSystem, false, "HR_NOTIFICATIONS_LOG", "ID")
         {
-            LoadData(EmptyCommand());
         }
 
         public DateTime Start_day { get; set; }
@@ -275,12 +273,8 @@ namespace GARRERIA.HRMBusiness.HR
     // Organisations whose notices go to their own addresses (DM_SEND_NOTIFICATION_AUTO).
     public class Dm_Send_Notification_Auto : BusinessBase
     {
-        public Dm_Send_Notification_Auto(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "DM_SEND_NOTIFICATION_AUTO", "ID")
+        public Dm_Send_Notification_Auto(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, isLoad, "DM_SEND_NOTIFICATION_AUTO", "ID")
         {
-            if (isLoad)
-            {
-                LoadData();
-            }
         }
 
         protected override string SelectCommandText
@@ -291,10 +285,6 @@ namespace GARRERIA.HRMBusiness.HR
         // The organisations (PrOrg_Code) that have an address to warn (Send_Warning_Email).
         public DataTable GetListPrOrgSendNotice()
         {
-            if (DataTable == null)
-            {
-                LoadData();
-            }
             return DataTable;
         }
     }

@@ -9,12 +9,8 @@ namespace GARRERIA.HRMBusiness.Hr
     // Leave plan details: one row per employee and planned day.
     public class Hr_Employee_Leave_Plan_Detail : BusinessBase
     {
-        public Hr_Employee_Leave_Plan_Detail(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "HR_EMPLOYEE_LEAVE_PLAN_DETAIL", "ID")
+        public Hr_Employee_Leave_Plan_Detail(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, isLoad, "HR_EMPLOYEE_LEAVE_PLAN_DETAIL", "ID")
         {
-            if (isLoad)
-            {
-                LoadData();
-            }
         }
 
         public DateTime Start { get; set; }

@@ -12,9 +12,8 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
     // The time clocks.
     public class Dm_Time_Device : BusinessBase
     {
-        public Dm_Time_Device(GARRERIAMain mainSystem) : base(mainSystem, "DM_TIME_DEVICE", "SERIESID")
+        public Dm_Time_Device(GARRERIAMain mainSystem) : base(mainSystem, true, "DM_TIME_DEVICE", "SERIESID")
         {
-            LoadData();
         }
 
         protected override string SelectCommandText

@@ -6,9 +6,8 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
     // The service's schedule: one row per task (MENU_REPORT_ID) with its time and days.
     public class Hr_Calculate_Timer : BusinessBase
     {
-        public Hr_Calculate_Timer(GARRERIAMain mainSystem) : base(mainSystem, "HR_CALCULATE_TIMER", "ID")
+        public Hr_Calculate_Timer(GARRERIAMain mainSystem) : base(mainSystem, true, "HR_CALCULATE_TIMER", "ID")
         {
-            LoadData();
         }
 
         public void LoadDataForServiceCalculate()

@@ -12,16 +12,8 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
     // The service run log. isLoad: load today's rows in the constructor; else start from an empty table.
     public class Hr_Calculate_Timer_Log : BusinessBase
     {
-        public Hr_Calculate_Timer_Log(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "HR_CALCULATE_TIMER_LOG", "ID")
+        public Hr_Calculate_Timer_Log(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, isLoad, "HR_CALCULATE_TIMER_LOG", "ID")
         {
-            if (isLoad)
-            {
-                LoadData();
-            }
-            else
-            {
-                LoadData(EmptyCommand());
-            }
         }
 
         protected override string SelectCommandText

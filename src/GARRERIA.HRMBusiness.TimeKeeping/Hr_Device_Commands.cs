@@ -8,16 +8,8 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
     // The queue of commands for the time clocks. isLoad: load the queue in the constructor; else start from an empty table.
     public class Hr_Device_Commands : BusinessBase
     {
-        public Hr_Device_Commands(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, "HR_DEVICE_COMMANDS", "DEVICE_COMMANDS_ID")
+        public Hr_Device_Commands(GARRERIAMain mainSystem, bool isLoad) : base(mainSystem, isLoad, "HR_DEVICE_COMMANDS", "DEVICE_COMMANDS_ID")
         {
-            if (isLoad)
-            {
-                LoadData();
-            }
-            else
-            {
-                LoadData(EmptyCommand());
-            }
         }
 
         public int Device_commands_id { get; set; }
