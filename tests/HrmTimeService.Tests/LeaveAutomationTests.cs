@@ -109,6 +109,8 @@ namespace HrmTimeService.Tests
                 Db.Exec("INSERT INTO HR_EMPLOYEE_LEAVE_PLAN_DETAIL (NVIEC_PLAN_ID, EMPLOYEE_ID, FDATE, NOON, OVER_TIME) VALUES" +
                     " (71, 'LV_P1', CURRENT_DATE, 0, 1), (71, 'LV_P2', CURRENT_DATE, 1, 0), (72, 'LV_P3', CURRENT_DATE, 2, 0)," +
                     " (72, 'LV_P4', CURRENT_DATE, 0, 0), (72, 'LV_P5', CURRENT_DATE, 1, 1), (73, 'LV_P6', CURRENT_DATE + 1, 1, 0)");
+                // An ordinary leave (no FR_KEY) on the afternoon of LV_P3's plan detail does not stop the plan rows.
+                Db.Exec("INSERT INTO HR_EMPLOYEE_LEAVE (EMPLOYEE_ID, FDATE, LOT_HR_STATUS) VALUES ('LV_P3', CURRENT_DATE, 'LOT2')");
                 string expected = "LV_P1 LOT1 PS 0.50 71 APPROVED|LV_P1 LOT2 PC 0.50 71 APPROVED|LV_P2 LOT1 PS 0.50 71 APPROVED|LV_P3 LOT2 PC 0.50 72 APPROVED";
                 for (int run = 0; run < 2; run++)
                 {

@@ -81,18 +81,21 @@ namespace HrmTimeService.Tests
             Employee("NT31", "Hộ chiếu hết hạn sau 30 ngày", "PASSPORT_EXP_DATE", today.AddDays(30));
             Employee("NT32", "Hộ chiếu hết hạn sau 31 ngày", "PASSPORT_EXP_DATE", today.AddDays(31));
             Employee("NT33", "Hộ chiếu đã hết hạn", "PASSPORT_EXP_DATE", today.AddDays(-1));
+            Employee("NT16", "Sắp nghỉ việc", "JOIN_DATE", new DateTime(2013, 2, 1), "DATE_OFF", today.AddDays(5));
+            Employee("NT17", "Nhân viên mới", "JOIN_DATE", today.AddDays(3));
             Employee("NT99", "Không đến hạn");
             Insert("HR_NOTIFICATIONS_LOG", "MANV", "NT24", "NOTIFICATIONS_TYPE", "CONTRACT_EXP", "TIME_LOG", today.AddDays(-5));
             Insert("HR_NOTIFICATIONS_LOG", "MANV", "NT25", "NOTIFICATIONS_TYPE", "CONTRACT_EXP", "TIME_LOG", today.AddDays(-1));
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "BIRTHDAY", "SENDEMAIL_CONTENT", "Sinh nhật {Fullname}");
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "CONTRACT_EXP", "SENDEMAIL_CONTENT", "Hợp đồng {Fullname}", "INTERVAL_LOG", 3);
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "EXP_PASSPORT", "SENDEMAIL_CONTENT", "Hộ chiếu {Fullname}", "RANGE_TIME_FROM", 30);
+            Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "NEW_EMPLOYEE", "SENDEMAIL_CONTENT", "Chào mừng {Fullname}", "RANGE_TIME_FROM", 7);
             using (SmtpSink smtp = new SmtpSink())
             {
-                Assert.Equal("", new Service().TimeCalculate.Send_Notification("BIRTHDAY,CONTRACT_EXP,EXP_PASSPORT"));
-                Assert.Equal("nt11@localhost|nt21@localhost|nt24@localhost|nt31@localhost",
+                Assert.Equal("", new Service().TimeCalculate.Send_Notification("BIRTHDAY,CONTRACT_EXP,EXP_PASSPORT,NEW_EMPLOYEE"));
+                Assert.Equal("nt11@localhost|nt17@localhost|nt21@localhost|nt24@localhost|nt31@localhost",
                     string.Join("|", smtp.Messages.SelectMany(m => m.Recipients).OrderBy(r => r)));
-                Assert.Equal("NT11 BIRTHDAY|NT21 CONTRACT_EXP|NT24 CONTRACT_EXP|NT31 EXP_PASSPORT",
+                Assert.Equal("NT11 BIRTHDAY|NT17 NEW_EMPLOYEE|NT21 CONTRACT_EXP|NT24 CONTRACT_EXP|NT31 EXP_PASSPORT",
                     Log("MANV || ' ' || NOTIFICATIONS_TYPE", "RESULT IS NOT NULL"));
             }
         }
