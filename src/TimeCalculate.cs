@@ -303,7 +303,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                     else if (_row["Notifications_config"].ToString() == Hr_Notifications_Type.CM_20_10
                                                         && (Now.Day == 20 && (Now.Month == 10 && (row["Gender_Code"].ToString() == Gender_Female
                                                             && (row["Dept_Code"].ToString() == Dept_Code_CM_20_10 || row["Dept_Code"].ToString() == ""))))
-                                                        || _row["Notifications_config"].ToString() == Hr_Notifications_Type.CM_30_4 && Check_Employee_List != string.Empty && GlobalFunctions.InList(employee_Code, Check_Employee_List))
+                                                        || _row["Notifications_config"].ToString() == Hr_Notifications_Type.CM_20_10 && Check_Employee_List != string.Empty && GlobalFunctions.InList(employee_Code, Check_Employee_List))
                                                     {
                                                         List_Content_Send = List_Content_Send + "'" + row["MaNV"].ToString() + "',";
                                                     }
@@ -347,7 +347,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                         {
                                                             if (row["AllowanceStartDate"] != DBNull.Value)
                                                             {
-                                                                var AllowanceStartDate = Convert.ToDateTime(row["Allowance_Start_Date"]);
+                                                                var AllowanceStartDate = Convert.ToDateTime(row["AllowanceStartDate"]);
                                                                 if ((AllowanceStartDate).CompareTo(Now) >= 0 && (AllowanceStartDate).CompareTo(End_Day) <= 0)
                                                                 {
                                                                     List_Content_Send = List_Content_Send + "'" + row["Maternity_MaNV"].ToString() + "',";
@@ -416,7 +416,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                         var Join_DateNew = Convert.ToDateTime(row["Join_DateNew"]);
                                                         if ((Join_DateNew).CompareTo(Now) >= 0 && (Join_DateNew).CompareTo(End_Day) <= 0)
                                                         {
-                                                            List_Content_Send = "N'" + row["MaNV"].ToString() + "',";
+                                                            List_Content_Send = List_Content_Send + "N'" + row["MaNV"].ToString() + "',";
                                                         }
                                                     }
                                                     else if (_row["Notifications_config"].ToString() == Hr_Notifications_Type.EDIT_POSITION)
@@ -437,7 +437,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                         {
                                                             if (row["PrOrg_OldCode"].ToString() != row["PrOrg_Code"].ToString())
                                                             {
-                                                                List_Content_Send = "N'" + row["MaNV"].ToString() + "',";
+                                                                List_Content_Send = List_Content_Send + "N'" + row["MaNV"].ToString() + "',";
                                                             }
                                                         }
                                                     }
@@ -447,7 +447,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                     var Join_DateNew = Convert.ToDateTime(row["Join_DateNew"]);
                                                     if ((Join_DateNew).CompareTo(_Hr_Notifications_Log.Start_day) >= 0 && (Join_DateNew).CompareTo(End_Day) <= 0)
                                                     {
-                                                        List_Content_Send = "N'" + row["MaNV"].ToString() + "',";
+                                                        List_Content_Send = List_Content_Send + "N'" + row["MaNV"].ToString() + "',";
                                                     }
                                                 }
 
@@ -458,7 +458,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                         string value = List_Content_Send;
                                                         string[] array = List_Content_Send.Split(new char[] { ',' });
                                                         string[] array2 = List_Content_Send.Split(new char[] { ',' });
-                                                        List_Content_Send = value.Replace(array[array2.Length - 2], "").Replace(",,", ",").TrimStart(',');
+                                                        List_Content_Send = value.Replace(array[Math.Max(array2.Length - 2, 0)], "").Replace(",,", ",").TrimStart(',');
                                                     }
                                                 }
 
@@ -607,8 +607,9 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     {
                                                                         res_img_cache = new LinkedResource(new MemoryStream(photo), MediaTypeNames.Image.Jpeg);
                                                                         res_img_cache.ContentId = img_cache_cid;
+                                                                        img_cache_cid = "cid:" + img_cache_cid;
                                                                     }
-                                                                    Email_Content = Email_Content + Img_Link_Content;
+                                                                    Email_Content = Email_Content + Img_Link_Content_Start + img_cache_cid + Img_Link_Content_End;
                                                                 }
                                                                 Email_Content = Email_Content + Email_Content_Source_HTML_End;
                                                                 AlternateView avSendEmail = AlternateView.CreateAlternateViewFromString(Email_Content, null, MediaTypeNames.Text.Html);
@@ -1060,7 +1061,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     {
                                                                         if (row["AllowanceStartDate"] != DBNull.Value)
                                                                         {
-                                                                            var AllowanceStartDate = Convert.ToDateTime(row["Allowance_Start_Date"]);
+                                                                            var AllowanceStartDate = Convert.ToDateTime(row["AllowanceStartDate"]);
                                                                             if ((AllowanceStartDate).CompareTo(Now) >= 0 && (AllowanceStartDate).CompareTo(End_Day) <= 0)
                                                                             {
                                                                                 List_Content_Send = List_Content_Send + "N'" + row["Maternity_MaNV"].ToString() + "',";
@@ -1129,7 +1130,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     var Join_DateNew = Convert.ToDateTime(row["Join_DateNew"]);
                                                                     if ((Join_DateNew).CompareTo(Now) >= 0 && (Join_DateNew).CompareTo(End_Day) <= 0)
                                                                     {
-                                                                        List_Content_Send = "N'" + row["MaNV"].ToString() + "',";
+                                                                        List_Content_Send = List_Content_Send + "N'" + row["MaNV"].ToString() + "',";
                                                                     }
                                                                 }
                                                                 else if (_row["Notifications_config"].ToString() == Hr_Notifications_Type.EDIT_POSITION)
@@ -1139,7 +1140,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     {
                                                                         if (row["Position_OldCode"].ToString() != row["Position_Code"].ToString())
                                                                         {
-                                                                            List_Content_Send = "N'" + row["MaNV"].ToString() + "',";
+                                                                            List_Content_Send = List_Content_Send + "N'" + row["MaNV"].ToString() + "',";
                                                                         }
                                                                     }
                                                                 }
@@ -1150,7 +1151,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     {
                                                                         if (row["PrOrg_OldCode"].ToString() != row["PrOrg_Code"].ToString())
                                                                         {
-                                                                            List_Content_Send = "N'" + row["MaNV"].ToString() + "',";
+                                                                            List_Content_Send = List_Content_Send + "N'" + row["MaNV"].ToString() + "',";
                                                                         }
                                                                     }
                                                                 }
@@ -1160,7 +1161,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                 var Join_DateNew = Convert.ToDateTime(row["Join_DateNew"]);
                                                                 if ((Join_DateNew).CompareTo(_Hr_Notifications_Log.Start_day) >= 0 && (Join_DateNew).CompareTo(End_Day) <= 0)
                                                                 {
-                                                                    List_Content_Send = "N'" + row["MaNV"].ToString() + "',";
+                                                                    List_Content_Send = List_Content_Send + "N'" + row["MaNV"].ToString() + "',";
                                                                 }
                                                             }
                                                         }
@@ -1173,7 +1174,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                             string value = List_Content_Send;
                                                             string[] array = List_Content_Send.Split(new char[] { ',' });
                                                             string[] array2 = List_Content_Send.Split(new char[] { ',' });
-                                                            List_Content_Send = value.Replace(array[array2.Length - 2], "").Replace(",,", ",").TrimStart(',');
+                                                            List_Content_Send = value.Replace(array[Math.Max(array2.Length - 2, 0)], "").Replace(",,", ",").TrimStart(',');
                                                         }
                                                     }
 
@@ -1320,6 +1321,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                         {
                                                                             res_img_cache = new LinkedResource(new MemoryStream(photo), MediaTypeNames.Image.Jpeg);
                                                                             res_img_cache.ContentId = img_cache_cid;
+                                                                            img_cache_cid = "cid:" + img_cache_cid;
                                                                         }
                                                                         Email_Content = Email_Content + Img_Link_Content_Start + img_cache_cid + Img_Link_Content_End;
                                                                     }

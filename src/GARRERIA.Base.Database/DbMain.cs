@@ -12,7 +12,8 @@ namespace GARRERIA.Base.Database
         }
 
         // A stored procedure runs as a set-returning function: SELECT * FROM name(param => :param, ...).
-        // Its output parameters take their values from the result's first row, under their own names.
+        // Its input and input-output parameters are its arguments; its output and input-output parameters take their
+        // values from the result's first row, under their own names.
         public DataTable LoadDataTable(DbCommand command, string tableName)
         {
             DataTable table = new DataTable(tableName);
@@ -23,7 +24,7 @@ namespace GARRERIA.Base.Database
                 run = GetSqlStringCommand(string.Empty);
                 foreach (DbParameter parameter in command.Parameters)
                 {
-                    if (parameter.Direction == ParameterDirection.Input)
+                    if (parameter.Direction == ParameterDirection.Input || parameter.Direction == ParameterDirection.InputOutput)
                     {
                         arguments.Add(parameter.ParameterName + " => :" + parameter.ParameterName);
                         AddInParameter(run, parameter.ParameterName, parameter.DbType, parameter.Value);

@@ -9,6 +9,7 @@ namespace GARRERIA.Base.Utilities
     public static class Functions
     {
         public const string TYPE_FILE_PDF = ".pdf";
+        public const string TYPE_FILE_HTML = ".html";
 
         public static DateTime GetDateTimeServer(GARRERIAMain mainSystem)
         {

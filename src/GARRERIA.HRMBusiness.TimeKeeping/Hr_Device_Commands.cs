@@ -20,7 +20,7 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
         public int Load_Device_commands_id(int id)
         {
             object maxId = mainSystem.DbMain.ExecuteScalar(mainSystem.DbMain.GetSqlStringCommand("SELECT MAX(DEVICE_COMMANDS_ID) FROM HR_DEVICE_COMMANDS"));
-            return Math.Max(id, maxId == null ? 0 : Convert.ToInt32(maxId)) + 1;
+            return Math.Max(id, maxId == null || maxId == DBNull.Value ? 0 : Convert.ToInt32(maxId)) + 1;
         }
 
         // command is a Dm_Conmands_List text with the places {0} = employee id, {1}..{9} = the other arguments.

@@ -133,9 +133,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email2, Result_send_email1, Result_send_email3, Result_send_email4);
-                                Result_send_email2 = string.Empty;
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(884) + Result_send_email2);
+                                Result_send_email2 = string.Empty;
                             }
                         }
                         #endregion
@@ -353,7 +353,10 @@ namespace GARRERIA.HrmTimeCalculate
                                                             value = mainSystem.ResourceManager.GetString(StringTable.ReadString(2243), StringTable.ReadString(2272));
                                                         }
                                                     }
-                                                    catch { }
+                                                    catch (Exception ex)
+                                                    {
+                                                        value = value + ex.Message;
+                                                    }
                                                 }
                                                 finally
                                                 {
@@ -866,9 +869,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(3317) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -902,9 +905,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(3475) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -938,9 +941,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(3683) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -1020,9 +1023,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(4136) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -1104,9 +1107,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(4136) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -1195,7 +1198,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + "") && Result_send_email6.Length <= 1)
                                 {
                                     Result_send_email1 = StringTable.ReadString(5614);
                                 }
@@ -1205,9 +1208,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(5693) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -1230,7 +1233,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     return;
                                 }
 
-                                DateTime dtStart = lastRunDate.AddDays(-lastRunDate.Day + 2);
+                                DateTime dtStart = lastRunDate.AddDays(-lastRunDate.Day + 1);
                                 dtStart = dtStart.AddMonths(-1);
                                 DateTime dtEnd = dtStart.AddMonths(1);
                                 dtEnd = dtEnd.AddDays(0 - 1);
@@ -1280,9 +1283,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(6314) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -1322,9 +1325,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(6482) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -1480,9 +1483,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(6931) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion
@@ -1551,9 +1554,9 @@ namespace GARRERIA.HrmTimeCalculate
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
-                                Result_send_email1 = string.Empty + "";
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(9522) + Result_send_email1);
+                                Result_send_email1 = string.Empty + "";
                             }
                         }
                         #endregion

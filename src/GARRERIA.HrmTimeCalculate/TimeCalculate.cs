@@ -52,12 +52,14 @@ namespace GARRERIA.HrmTimeCalculate
                 }
                 EventLog.WriteEntry(logName, message);
                 EventLog.WriteEntry(logName, message, EventLogEntryType.Warning, 56);
+                throw;
             }
         }
 
         private void OnCalculateElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             string _Error = string.Empty;
+            bool isRunner = false;
             try
             {
                 if (calculator != null)
@@ -70,6 +72,7 @@ namespace GARRERIA.HrmTimeCalculate
                             mainSystem.WriteToFile("Start CalculateTimekeeping" + " - " + DateTime.Now.ToLongTimeString());
 
                             isCalculating = true;
+                            isRunner = true;
 
                             CalculateTimekeeping();
                             mainSystem.WriteToFile("Finish CalculateTimekeeping" + " - " + DateTime.Now.ToLongTimeString());
@@ -77,9 +80,10 @@ namespace GARRERIA.HrmTimeCalculate
                             isCalculating = false;
 
                         }
-                        catch
+                        catch (Exception ex)
                         {
                             isCalculating = false;
+                            mainSystem.WriteToFile(ex.Message);
                         }
 
                         isCalculating = true;
@@ -90,14 +94,20 @@ namespace GARRERIA.HrmTimeCalculate
             }
             catch (Exception ex)
             {
-                isCalculating = false;
+                if (isRunner)
+                {
+                    isCalculating = false;
+                }
                 _Error = ex.Message;
                 mainSystem.WriteToFile(_Error);
                 return;
             }
             finally
             {
-                isCalculating = false;
+                if (isRunner)
+                {
+                    isCalculating = false;
+                }
             }
         }
 

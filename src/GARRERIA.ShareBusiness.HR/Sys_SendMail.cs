@@ -55,8 +55,8 @@ namespace GARRERIA.ShareBusiness.HR
             return addresses;
         }
 
-        // Sends with the mail settings of the system variables (from ReplyAddress unless fromAddress is given);
-        // returns "" when sent, else the failure text.
+        // Sends with the mail settings of the system variables, logged in as ReplyAddress (from ReplyAddress unless
+        // fromAddress is given); returns "" when sent, else the failure text.
         public static string SendEmail(GARRERIAMain mainSystem, List<MailAddress> to, List<MailAddress> cc, List<MailAddress> bcc,
             string subject, string htmlBody, AlternateView view, string fromAddress = null)
         {
@@ -67,7 +67,7 @@ namespace GARRERIA.ShareBusiness.HR
                     Functions.Decrypt(mainSystem.SystemVars["MailServerPassword"].ToString()),
                     Convert.ToInt16(mainSystem.SystemVars["EnableSsl"].ToString()), Convert.ToInt32(mainSystem.SystemVars["Timeout"].ToString()),
                     Convert.ToBoolean(mainSystem.SystemVars["StartTimeTLS"].ToString()),
-                    string.IsNullOrEmpty(fromAddress) ? mainSystem.SystemVars["ReplyAddress"].ToString() : fromAddress);
+                    mainSystem.SystemVars["ReplyAddress"].ToString(), fromAddress);
             }
             catch (Exception ex)
             {
@@ -76,13 +76,14 @@ namespace GARRERIA.ShareBusiness.HR
         }
 
         public static string SendEmail(List<MailAddress> to, List<MailAddress> cc, List<MailAddress> bcc, string subject, string htmlBody,
-            AlternateView view, string serverIP, string serverPort, string password, int enableSsl, int timeout, bool startTLS, string replyAddress)
+            AlternateView view, string serverIP, string serverPort, string password, int enableSsl, int timeout, bool startTLS, string replyAddress,
+            string fromAddress = null)
         {
             try
             {
                 using (MailMessage message = new MailMessage())
                 {
-                    message.From = new MailAddress(replyAddress);
+                    message.From = new MailAddress(string.IsNullOrEmpty(fromAddress) ? replyAddress : fromAddress);
                     AddAll(message.To, to);
                     AddAll(message.CC, cc);
                     AddAll(message.Bcc, bcc);

@@ -110,8 +110,8 @@ namespace HrmTimeService.Tests
                     AddEmployee("T6_NOORG", today.AddDays(6), null);
                     DataTable log = new Service().RunScheduled(Hr_Service_Type.AUTO_CREATE_NEW_EMPLOYEE_PER);
 
-                    // The error comes back in P_SELECT, not as an exception.
-                    Assert.Equal("AUTO_CREATE_NEW_EMPLOYEE_PER thành công", ((DataRow)Assert.Single(log.Rows))["RESULT1"]);
+                    // The error comes back in P_SELECT, not as an exception, and goes into the run log.
+                    Assert.StartsWith("Lỗi: ", ((DataRow)Assert.Single(log.Rows))["RESULT1"].ToString());
                     Assert.Empty(Permissions().Rows);
                     Assert.Empty(smtp.Messages);
                     Assert.StartsWith("Lỗi: ", (string)Db.Scalar("SELECT P_SELECT FROM PKG_PRE_PR.PUT_NEW_EMPLOYEE_TIME_PER" +

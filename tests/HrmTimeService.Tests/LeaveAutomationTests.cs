@@ -129,14 +129,15 @@ namespace HrmTimeService.Tests
             }
         }
 
-        // Pending TK permissions starting from the 2nd of last month to the 1st of this month.
+        // Pending TK permissions on the 2nd and 10th of last month, the 1st of this month and the 1st and last day of last month.
         private static void Permissions()
         {
             Db.Exec("INSERT INTO HR_EMPLOYEE_PERMISSION_APPROVAL (EMPLOYEE_ID, DAY_START, TYPE_PERMISSION, STATUS_ID) VALUES" +
                 " ('LV_M1', CURRENT_DATE - INTERVAL '1 month' + INTERVAL '1 day 8 hours', 'TK', 'PENDING')," +
-                " ('LV_M1', CURRENT_DATE + INTERVAL '17 hours', 'TK', NULL)," +
+                " ('LV_M1', CURRENT_DATE + INTERVAL '17 hours', 'TK', 'PENDING')," +
                 " ('LV_M2', CURRENT_DATE - INTERVAL '1 month' + INTERVAL '9 days', 'TK', 'PENDING')," +
-                " ('LV_M1', CURRENT_DATE - INTERVAL '1 month' + INTERVAL '8 hours', 'TK', 'PENDING')," +
+                " ('LV_M1', CURRENT_DATE - INTERVAL '1 month' + INTERVAL '8 hours', 'TK', NULL)," +
+                " ('LV_M2', CURRENT_DATE - INTERVAL '1 day' + INTERVAL '8 hours', 'TK', 'PENDING')," +
                 " ('LV_M3', CURRENT_DATE - INTERVAL '1 month' + INTERVAL '9 days', 'OT', 'PENDING')");
         }
 
@@ -151,7 +152,7 @@ namespace HrmTimeService.Tests
                     Permissions();
                     DataTable log = new Service().RunScheduled("AUTO_APPROVED_HR_PERMISSION");
                     Assert.Equal("AUTO_APPROVED_HR_PERMISSION thành công", log.Rows[0]["RESULT1"]);
-                    Assert.Equal("LV_M1 APPROVED|LV_M1 APPROVED|LV_M2 APPROVED|LV_M1 PENDING|LV_M3 PENDING",
+                    Assert.Equal("LV_M1 APPROVED|LV_M1 PENDING|LV_M2 APPROVED|LV_M1 APPROVED|LV_M2 APPROVED|LV_M3 PENDING",
                         Db.Scalar("SELECT STRING_AGG(EMPLOYEE_ID || ' ' || STATUS_ID, '|' ORDER BY ID) FROM HR_EMPLOYEE_PERMISSION_APPROVAL WHERE EMPLOYEE_ID LIKE 'LV_%'"));
                 }
                 finally

@@ -86,13 +86,16 @@ namespace HrmTimeService.Tests
             Employee("NT99", "Không đến hạn");
             Insert("HR_NOTIFICATIONS_LOG", "MANV", "NT24", "NOTIFICATIONS_TYPE", "CONTRACT_EXP", "TIME_LOG", today.AddDays(-5));
             Insert("HR_NOTIFICATIONS_LOG", "MANV", "NT25", "NOTIFICATIONS_TYPE", "CONTRACT_EXP", "TIME_LOG", today.AddDays(-1));
+            // The service check went to everybody today, the last employee too: nobody gets it again and the other notices go on.
+            Db.Exec("INSERT INTO HR_NOTIFICATIONS_LOG (MANV, NOTIFICATIONS_TYPE, TIME_LOG) SELECT MANV, 'CHECK_SERVICE_STATUS', @t FROM NOTIFICATIONS_COMMAND", "t", today);
+            Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "CHECK_SERVICE_STATUS", "SENDEMAIL_CONTENT", "Service OK", "SEND_TO_EMAIL", "ops@localhost");
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "BIRTHDAY", "SENDEMAIL_CONTENT", "Sinh nhật {Fullname}");
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "CONTRACT_EXP", "SENDEMAIL_CONTENT", "Hợp đồng {Fullname}", "INTERVAL_LOG", 3);
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "EXP_PASSPORT", "SENDEMAIL_CONTENT", "Hộ chiếu {Fullname}", "RANGE_TIME_FROM", 30);
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "NEW_EMPLOYEE", "SENDEMAIL_CONTENT", "Chào mừng {Fullname}", "RANGE_TIME_FROM", 7);
             using (SmtpSink smtp = new SmtpSink())
             {
-                Assert.Equal("", new Service().TimeCalculate.Send_Notification("BIRTHDAY,CONTRACT_EXP,EXP_PASSPORT,NEW_EMPLOYEE"));
+                Assert.Equal("", new Service().TimeCalculate.Send_Notification("CHECK_SERVICE_STATUS,BIRTHDAY,CONTRACT_EXP,EXP_PASSPORT,NEW_EMPLOYEE"));
                 Assert.Equal("nt11@localhost|nt17@localhost|nt21@localhost|nt24@localhost|nt31@localhost",
                     string.Join("|", smtp.Messages.SelectMany(m => m.Recipients).OrderBy(r => r)));
                 Assert.Equal("NT11 BIRTHDAY|NT17 NEW_EMPLOYEE|NT21 CONTRACT_EXP|NT24 CONTRACT_EXP|NT31 EXP_PASSPORT",
@@ -130,18 +133,29 @@ namespace HrmTimeService.Tests
         {
             Employee("NT41", "Võ Văn Em", "PR_ORG_ID", "ORG9", "CONTRACT_TO_DATE", today.AddDays(3));
             Employee("NT42", "Đơn vị khác", "PR_ORG_ID", "ORG8", "CONTRACT_TO_DATE", today.AddDays(3));
+            Employee("NT43", "Đổi chức vụ 1", "PR_ORG_ID", "ORG9", "UPDATE_JOB", today, "POSITION_OLD_CODE", "NV", "POSITION_CODE", "TP");
+            Employee("NT44", "Đổi chức vụ 2", "PR_ORG_ID", "ORG9", "UPDATE_JOB", today, "POSITION_OLD_CODE", "NV", "POSITION_CODE", "PP");
             Employee("NT49", "Không đến hạn", "PR_ORG_ID", "ORG9");
+            Layout(9904, "Thay đổi chức vụ");
             Insert("DM_SEND_NOTIFICATION_AUTO", "PRORG_CODE", "ORG9", "SEND_WARNING_EMAIL", "org9@localhost");
             Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "CONTRACT_EXP", "BYPASS_PROCESS", true, "SEND_MSG", true,
                 "SEND_TO_PHONE", "0909000000", "SUBJECT_NOTI", "Hợp đồng", "SENDEMAIL_CONTENT", "Hợp đồng của {Fullname} hết hạn ngày {Contract_to_date}",
                 "MSG_CONTENT", "HD {Employee_Code} het han");
+            // Sent as a group: one report of everybody whose position changed.
+            Insert("HR_NOTIFICATIONS_CONFIG", "NOTIFICATIONS_CONFIG", "EDIT_POSITION", "BYPASS_PROCESS", true, "SEND_GROUP", true,
+                "ADDEMPLOYEEEMAIL", false, "SUBJECT_NOTI", "Chức vụ", "IMG_INFO", 9904m);
             using (SmtpSink smtp = new SmtpSink())
             {
-                new Service().TimeCalculate.Send_Notification("CONTRACT_EXP");
-                SmtpSink.Message message = smtp.Messages.Single();
+                new Service().TimeCalculate.Send_Notification("CONTRACT_EXP,EDIT_POSITION");
+                SmtpSink.Message message = smtp.Messages.First();
                 Assert.Equal("nt41@localhost|org9@localhost", string.Join("|", message.Recipients.OrderBy(r => r)));
                 Assert.Contains("Hợp đồng của Võ Văn Em hết hạn ngày " + today.AddDays(3).ToString("dd/MM/yyyy"), Mime(message).HtmlBody);
-                DataRow log = Db.Table("SELECT * FROM HR_NOTIFICATIONS_LOG").Rows.Cast<DataRow>().Single();
+                string positions = Mime(smtp.Messages.Last()).HtmlBody;
+                Assert.Equal(2, smtp.Messages.Count);
+                Assert.Contains("Thay đổi chức vụ", positions);
+                Assert.Contains("<td>NT43</td>", positions);
+                Assert.Contains("<td>NT44</td>", positions);
+                DataRow log = Db.Table("SELECT * FROM HR_NOTIFICATIONS_LOG WHERE NOTIFICATIONS_TYPE = 'CONTRACT_EXP'").Rows.Cast<DataRow>().Single();
                 Assert.Equal("NT41", log["MANV"]);
                 Assert.Equal((short)1, log["STATUS_EMAIL"]);
                 Assert.Equal((short)0, log["STATUS_SMS"]);

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Reflection;
 using GARRERIA.Base.Utilities;
+using GARRERIA.HrmTimeCalculate;
 using Xunit;
 using GlobalFunctions = Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions;
 
@@ -75,6 +77,12 @@ namespace HrmTimeService.Tests
             Assert.Equal(0, service.RunScheduled("SYNC_MCC", "REPORT_DAY", tomorrow).Rows.Count);
             Assert.Equal(0, service.RunScheduled("SYNC_MCC", "REPORT_TIME", Db.Now().AddMinutes(-1)).Rows.Count);
             Assert.Equal(0, service.RunScheduled("SYNC_MCC", "IS_ACTIVE", 0).Rows.Count);
+
+            // A tick while the previous calculation still runs skips it and leaves that calculation marked as running.
+            FieldInfo isCalculating = typeof(TimeCalculate).GetField("isCalculating", BindingFlags.NonPublic | BindingFlags.Instance);
+            isCalculating.SetValue(service.TimeCalculate, true);
+            service.Invoke("OnCalculateElapsed", null, null);
+            Assert.True((bool)service.Field("isCalculating"));
         }
 
         [Fact]

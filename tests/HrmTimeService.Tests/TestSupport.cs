@@ -195,13 +195,15 @@ namespace HrmTimeService.Tests
         }
     }
 
-    // A local SMTP server on the port of the system variable MailServerPort; keeps every message it receives.
+    // A local SMTP server on the port of the system variable MailServerPort; keeps every message it receives,
+    // with the user that logged in (AUTH LOGIN).
     public class SmtpSink : IDisposable
     {
         public class Message
         {
             public List<string> Recipients = new List<string>();
             public string Data = string.Empty;
+            public string Login = string.Empty;
         }
 
         private readonly TcpListener listener;
@@ -252,7 +254,24 @@ namespace HrmTimeService.Tests
             while ((line = reader.ReadLine()) != null)
             {
                 string verb = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line.ToUpperInvariant();
-                if (verb == "RCPT")
+                string[] words = line.Split(' ');
+                if (verb == "EHLO")
+                {
+                    writer.WriteLine("250-localhost");
+                    writer.WriteLine("250 AUTH LOGIN");
+                }
+                else if (verb == "AUTH")
+                {
+                    if (words.Length < 3)
+                    {
+                        writer.WriteLine("334 VXNlcm5hbWU6");
+                    }
+                    message.Login = Encoding.UTF8.GetString(Convert.FromBase64String(words.Length < 3 ? reader.ReadLine() : words[2]));
+                    writer.WriteLine("334 UGFzc3dvcmQ6");
+                    reader.ReadLine();
+                    writer.WriteLine("235 OK");
+                }
+                else if (verb == "RCPT")
                 {
                     message.Recipients.Add(line.Substring(line.IndexOf(':') + 1).Trim().Trim('<', '>'));
                     writer.WriteLine("250 OK");
@@ -270,7 +289,7 @@ namespace HrmTimeService.Tests
                     {
                         Messages.Add(message);
                     }
-                    message = new Message();
+                    message = new Message { Login = message.Login };
                     writer.WriteLine("250 OK");
                 }
                 else if (verb == "QUIT")

@@ -67,17 +67,29 @@ namespace HrmTimeService.Tests
         public void Report_mail_brings_yesterdays_sheets_to_EMAIL_TO()
         {
             DateTime yesterday = Insert(out DateTime lastMonday);
-            using (SmtpSink smtp = new SmtpSink())
+            // The mail account needs a password: the service logs in as ReplyAddress, and the mail is from EMAIL.
+            Db.SetSystemVariable("MailServerPassword", Convert.ToBase64String(Encoding.UTF8.GetBytes("secret")));
+            try
             {
-                DataTable log = new Service().RunScheduled("NOTIFICATION_REPORT_EMAIL", "EMAIL", "hr@localhost", "EMAIL_TO", "boss@localhost");
-                Assert.Equal("NOTIFICATION_REPORT_EMAIL thành công", log.Rows[0]["RESULT1"]);
-                string body = Body(Assert.Single(smtp.To("boss@localhost")));
-                Assert.Contains(Row(yesterday, "TSM1 - Nguyễn Văn A", 15, 0), body);
-                Assert.Contains(Row(yesterday, "TSM2 - Trần Thị B", 0, 20), body);
-                Assert.Contains(Row(yesterday, "TSM3 - Lê Văn C", 0, 0), body);
-                Assert.DoesNotContain(lastMonday.ToString("dd/MM/yyyy"), body);
+                using (SmtpSink smtp = new SmtpSink())
+                {
+                    DataTable log = new Service().RunScheduled("NOTIFICATION_REPORT_EMAIL", "EMAIL", "hr@localhost", "EMAIL_TO", "boss@localhost");
+                    Assert.Equal("NOTIFICATION_REPORT_EMAIL thành công", log.Rows[0]["RESULT1"]);
+                    SmtpSink.Message mail = Assert.Single(smtp.To("boss@localhost"));
+                    Assert.Equal("hrm-service@localhost", mail.Login);
+                    Assert.Contains("From: hr@localhost", mail.Data);
+                    string body = Body(mail);
+                    Assert.Contains(Row(yesterday, "TSM1 - Nguyễn Văn A", 15, 0), body);
+                    Assert.Contains(Row(yesterday, "TSM2 - Trần Thị B", 0, 20), body);
+                    Assert.Contains(Row(yesterday, "TSM3 - Lê Văn C", 0, 0), body);
+                    Assert.DoesNotContain(lastMonday.ToString("dd/MM/yyyy"), body);
+                }
             }
-            Clean();
+            finally
+            {
+                Db.SetSystemVariable("MailServerPassword", "");
+                Clean();
+            }
         }
 
         [Fact]

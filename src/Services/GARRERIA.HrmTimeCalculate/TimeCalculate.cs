@@ -38,7 +38,7 @@ namespace GARRERIA.HrmTimeCalculate
                         try
                         {
                             //lấy config từ app
-                            dayCount = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SendMailDayPreResidual"] ?? "0");
+                            dayCount = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SendMailDayPreResidual"] ?? dayCount.ToString());
                         }
                         catch (Exception e) { }
                         #endregion
@@ -223,12 +223,13 @@ namespace GARRERIA.HrmTimeCalculate
                     options = new DevExpress.XtraPrinting.HtmlExportOptions();
                     options.EmbedImagesInHTML = true;
 
-                    string xx = Base.Utilities.Functions.GetTempFilePathWithExtension(GARRERIA.Base.Utilities.Functions.TYPE_FILE_PDF);
+                    string xx = Base.Utilities.Functions.GetTempFilePathWithExtension(GARRERIA.Base.Utilities.Functions.TYPE_FILE_HTML);
                     xrpt.ExportToHtml(xx, options);
                     return xx;
                 }
                 catch (GARRERIA.Base.Systems.GARRERIAException fex)
                 {
+                    mainSystem.ExceptionManager.LogError("TimeCalculate --> RenderReportToTempFile" + fex.Message);
                     return string.Empty;
                 }
                 finally

@@ -25,8 +25,9 @@ namespace GARRERIA.HrmTimeCalculate
 				{
 					s1 = this.calculatorLog.Sent_Email_Notice_Service("Start", mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, lastRunDate);
 				}
-				catch
+				catch (Exception ex)
 				{
+					s1 = ex.Message;
 				}
 				calculatorLog.Logging(d2timeserver, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, "Start", "", "", s1);
 				calculatorLog.UpdateData();
@@ -57,8 +58,9 @@ namespace GARRERIA.HrmTimeCalculate
 			{
 				s1 = this.calculatorLog.Sent_Email_Notice_Service("Stop", mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, lastRunDate);
 			}
-			catch
+			catch (Exception ex)
 			{
+				s1 = ex.Message;
 			}
 			calculatorLog.Logging(d2timeserver, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, "Stop", "", "", s1);
 			calculatorLog.UpdateData();
@@ -90,6 +92,10 @@ namespace GARRERIA.HrmTimeCalculate
 			}
 			catch
 			{
+			}
+			finally
+			{
+				service.Close();
 			}
 		}
 
