@@ -254,7 +254,6 @@ namespace HrmTimeService.Tests
             while ((line = reader.ReadLine()) != null)
             {
                 string verb = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line.ToUpperInvariant();
-                string[] words = line.Split(' ');
                 if (verb == "EHLO")
                 {
                     writer.WriteLine("250-localhost");
@@ -262,6 +261,7 @@ namespace HrmTimeService.Tests
                 }
                 else if (verb == "AUTH")
                 {
+                    string[] words = line.Split(' ');
                     if (words.Length < 3)
                     {
                         writer.WriteLine("334 VXNlcm5hbWU6");
