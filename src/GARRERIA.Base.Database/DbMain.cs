@@ -53,7 +53,3 @@ namespace GARRERIA.Base.Database
         }
     }
 }
-
-namespace GARRERIA.Base.Database.SQL
-{
-}

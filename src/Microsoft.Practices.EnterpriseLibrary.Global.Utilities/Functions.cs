@@ -18,7 +18,3 @@ namespace Microsoft.Practices.EnterpriseLibrary.Global.Utilities
         }
     }
 }
-
-namespace Microsoft.Practices.EnterpriseLibrary.Global.Validation
-{
-}
