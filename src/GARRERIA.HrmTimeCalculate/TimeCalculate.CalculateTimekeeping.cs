@@ -32,7 +32,7 @@ namespace GARRERIA.HrmTimeCalculate
         {
             try
             {
-                string LIST_TIME_DEVICE_TYPE_CHAMCONG = string.Empty + "";
+                string LIST_TIME_DEVICE_TYPE_CHAMCONG = string.Empty;
                 bool BPRO_MAPQUEUE = true;
                 try
                 {
@@ -107,7 +107,7 @@ namespace GARRERIA.HrmTimeCalculate
                         if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                 Hr_Service_Type.NOTIFICATION_REPORT_EMAIL))
                         {
-                            string Result_send_email2 = string.Empty + "";
+                            string Result_send_email2 = string.Empty;
                             string Result_send_email1 = StringTable.ReadString(786);
                             string Result_send_email3 = StringTable.ReadString(786);
                             string Result_send_email4 = StringTable.ReadString(786);
@@ -127,7 +127,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email2, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email2, string.Empty))
                                 {
                                     Result_send_email2 = StringTable.ReadString(811);
                                 }
@@ -206,14 +206,14 @@ namespace GARRERIA.HrmTimeCalculate
                             finally
                             {
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(1112);
                                 }
                                 calculatorLog.Logging(Timework, lastRunDate, mainSystem.UserInfo.ClientMachineName,
                                     mainSystem.UserInfo.ClientIP, Result_send_email1, Result_send_email2, StringTable.ReadString(1213), StringTable.ReadString(1260));
 
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                                 calculatorLog.UpdateData();
                             }
                         }
@@ -225,10 +225,10 @@ namespace GARRERIA.HrmTimeCalculate
                             Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                     Hr_Service_Type.CALC_AND_SEND_TIMECHECK))
                         {
-                            string List_Sheet = string.Empty + "";
-                            string List_Employee = string.Empty + "";
-                            string Result_send_email3 = string.Empty + "";
-                            string Result_send_email4 = string.Empty + "";
+                            string List_Sheet = string.Empty;
+                            string List_Employee = string.Empty;
+                            string Result_send_email3 = string.Empty;
+                            string Result_send_email4 = string.Empty;
                             int Iddevicecopy = EmbeddedData.ReadInt32(168);
                             string Serial_Number = "";
                             string CommPortReader = "";
@@ -379,12 +379,12 @@ namespace GARRERIA.HrmTimeCalculate
                                     finally
                                     {
                                         lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                        if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(List_Sheet, string.Empty + ""))
+                                        if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(List_Sheet, string.Empty))
                                         {
                                             List_Sheet = StringTable.ReadString(2415);
                                         }
                                         calculatorLog.Logging(Ti_start, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, List_Sheet, List_Employee, "", "");
-                                        List_Sheet = string.Empty + "";
+                                        List_Sheet = string.Empty;
                                         calculatorLog.UpdateData();
                                     }
                                     if (BPRO_MAPQUEUE)
@@ -838,7 +838,7 @@ namespace GARRERIA.HrmTimeCalculate
                         #region "Function NOTIFICATION"
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText, Hr_Service_Type.NOTIFICATION))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = StringTable.ReadString(786);
                             string Result_send_email3 = StringTable.ReadString(786);
                             string Result_send_email4 = StringTable.ReadString(786);
@@ -846,8 +846,7 @@ namespace GARRERIA.HrmTimeCalculate
                             try
                             {
                                 mainSystem.SystemVars.LoadData();
-                                string result = string.Empty + "";
-                                result = Send_Notification(dataRow["REPORT"].ToString().Trim().Replace(StringTable.ReadString(506), StringTable.ReadString(509)));
+                                string result = Send_Notification(dataRow["REPORT"].ToString().Trim().Replace(StringTable.ReadString(506), StringTable.ReadString(509)));
                                 if (!Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(result, String.Empty))
                                 {
                                     Result_send_email1 = result;
@@ -863,7 +862,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(3270);
                                 }
@@ -871,7 +870,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(3317) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -879,7 +878,7 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                        Hr_Service_Type.NOTIFICATION_LATE_EARLY_EVERYDAY))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = StringTable.ReadString(786);
                             string Result_send_email3 = StringTable.ReadString(786);
                             string Result_send_email4 = StringTable.ReadString(786);
@@ -899,7 +898,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(3388);
                                 }
@@ -907,7 +906,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(3475) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -915,7 +914,7 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                        Hr_Service_Type.NOTIFICATION_LATE_EARLY_FIRST_OF_WEEK))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = StringTable.ReadString(786);
                             string Result_send_email3 = StringTable.ReadString(786);
                             string Result_send_email4 = StringTable.ReadString(786);
@@ -935,7 +934,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(3586);
                                 }
@@ -943,7 +942,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(3683) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -951,12 +950,12 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                         Hr_Service_Type.AUTO_APPROVED_LEAVE_ABOUT))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = "";
                             string Result_send_email3 = "";
                             string Result_send_email4 = "";
 
-                            string result = string.Empty + "";
+                            string result = string.Empty;
                             try
                             {
                                 DbTransaction dbTran = null;
@@ -1017,7 +1016,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(4075);
                                 }
@@ -1025,7 +1024,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(4136) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -1033,12 +1032,12 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                         Hr_Service_Type.AUTO_APPROVED_LEAVE_ABOUT_DX))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = "";
                             string Result_send_email3 = "";
                             string Result_send_email4 = "";
 
-                            string result = string.Empty + "";
+                            string result = string.Empty;
                             try
                             {
                                 DbTransaction dbTran = null;
@@ -1101,7 +1100,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(4075);
                                 }
@@ -1109,7 +1108,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(4136) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -1117,11 +1116,11 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                         Hr_Service_Type.AUTO_CREATE_NEW_EMPLOYEE_PER))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = "";
                             string Result_send_email3 = "";
                             string Result_send_email4 = "";
-                            string Result_send_email6 = string.Empty + "";
+                            string Result_send_email6 = string.Empty;
 
                             try
                             {
@@ -1131,7 +1130,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     return;
                                 }
 
-                                DateTime dtStart = lastRunDate.AddMonths(0);
+                                DateTime dtStart = lastRunDate;
                                 dtStart = dtStart.AddDays(-lastRunDate.Day + 16);
                                 DateTime dtEnd = dtStart.AddMonths(-1);
                                 dtEnd = dtEnd.AddDays(365);
@@ -1182,10 +1181,8 @@ namespace GARRERIA.HrmTimeCalculate
                                         GARRERIA.ShareBusiness.HR.Sys_SendMail sendmail = new GARRERIA.ShareBusiness.HR.Sys_SendMail(mainSystem);
                                         sendmail.htmlBody = svalue;
                                         sendmail.subject_mail = rp.ExportOptions.Email.Subject;
-                                        var ihtmlToRows = dt.Rows.Cast<DataRow>().Select(r => r).ToList();
-                                        var ihtml = String.Join(";", ihtmlToRows.Select(r => r["EMAIL"].ToString()));
-                                        sendmail.list_to = ihtml;
-                                        bool blv = sendmail.Send_Mail(false);
+                                        sendmail.list_to = String.Join(";", dt.Rows.Cast<DataRow>().Select(r => r["EMAIL"].ToString()));
+                                        sendmail.Send_Mail(false);
                                     }
                                 }
                             }
@@ -1198,7 +1195,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + "") && Result_send_email6.Length <= 1)
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty) && Result_send_email6.Length <= 1)
                                 {
                                     Result_send_email1 = StringTable.ReadString(5614);
                                 }
@@ -1210,7 +1207,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(5693) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -1218,12 +1215,12 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                         Hr_Service_Type.AUTO_APPROVED_HR_PERMISSION))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = "";
                             string Result_send_email3 = "";
                             string Result_send_email4 = "";
-                            string Result_send_email6 = string.Empty + "";
-                            string Result_send_email8 = string.Empty + "";
+                            string Result_send_email6 = string.Empty;
+                            string Result_send_email8 = string.Empty;
 
                             try
                             {
@@ -1236,7 +1233,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 DateTime dtStart = lastRunDate.AddDays(-lastRunDate.Day + 1);
                                 dtStart = dtStart.AddMonths(-1);
                                 DateTime dtEnd = dtStart.AddMonths(1);
-                                dtEnd = dtEnd.AddDays(0 - 1);
+                                dtEnd = dtEnd.AddDays(-1);
 
                                 string vSql = StringTable.ReadString(5806) + dtStart.ToString("dd/MM/yyyy") +
                                     StringTable.ReadString(6036) + dtEnd.ToString("dd/MM/yyyy") +
@@ -1273,7 +1270,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(6237);
                                 }
@@ -1285,7 +1282,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(6314) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -1293,18 +1290,18 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                         Hr_Service_Type.AUTO_END_HR_TRAVEL_BUSSINESS_TIMEKEEPING))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = "";
                             string Result_send_email3 = "";
                             string Result_send_email4 = "";
-                            string Result_send_email6 = string.Empty + "";
+                            string Result_send_email6 = string.Empty;
 
                             try
                             {
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime dtStart = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, 0, 0, 0);
                                 DateTime dtEnd = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, 23, 59, 59);
-                                bool bit = new Hr_Employee_Travel_Bussiness_Detail(mainSystem, false).AutoUpdateEndDateTravel(dtStart, dtEnd);
+                                new Hr_Employee_Travel_Bussiness_Detail(mainSystem, false).AutoUpdateEndDateTravel(dtStart, dtEnd);
                             }
                             catch (Exception ex)
                             {
@@ -1315,7 +1312,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(6409);
                                 }
@@ -1327,7 +1324,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(6482) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -1335,11 +1332,11 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                         Hr_Service_Type.AUTO_APPROVED_HR_EMPLOYEE_LEAVE))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = "";
                             string Result_send_email3 = "";
                             string Result_send_email4 = "";
-                            string Result_send_email6 = string.Empty + "";
+                            string Result_send_email6 = string.Empty;
 
                             try
                             {
@@ -1473,7 +1470,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(6858);
                                 }
@@ -1485,7 +1482,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(6931) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion
@@ -1493,11 +1490,11 @@ namespace GARRERIA.HrmTimeCalculate
                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
                                                         Hr_Service_Type.TK_AUTO_DELETE_EMPLOYEE_NVIEC))
                         {
-                            string Result_send_email1 = string.Empty + "";
+                            string Result_send_email1 = string.Empty;
                             string Result_send_email2 = "";
                             string Result_send_email3 = "";
                             string Result_send_email4 = "";
-                            string Result_send_email6 = string.Empty + "";
+                            string Result_send_email6 = string.Empty;
 
                             try
                             {
@@ -1530,7 +1527,7 @@ namespace GARRERIA.HrmTimeCalculate
                                         HrDeviceCommand_id = HrDeviceCommand.Load_Device_commands_id(HrDeviceCommand_id);
                                         HrDeviceCommand.SerialNumber = drEmployeePWD["DEVICE_TYPE"].ToString();
                                         HrDeviceCommand.Commands = HrDeviceCommand.Command_Str(Dm_Conmands_List.DELETE_USERINFO, row["EMPLOYEE_ID"].ToString(), "", "", "", "", "", 0, "", "");
-                                        DataRow rwInsert = HrDeviceCommand.AddNew();
+                                        HrDeviceCommand.AddNew();
                                     }
                                 }
                                 HrDeviceCommand.UpdateData();
@@ -1544,7 +1541,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
                                 DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
-                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty + ""))
+                                if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(9441);
                                 }
@@ -1556,7 +1553,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_send_email1, Result_send_email2, Result_send_email3, Result_send_email4);
                                 calculatorLog.UpdateData();
                                 mainSystem.ExceptionManager.LogError(StringTable.ReadString(9522) + Result_send_email1);
-                                Result_send_email1 = string.Empty + "";
+                                Result_send_email1 = string.Empty;
                             }
                         }
                         #endregion

@@ -455,10 +455,8 @@ namespace GARRERIA.HrmTimeCalculate
                                                 {
                                                     if (List_Content_Send.Length > 0)
                                                     {
-                                                        string value = List_Content_Send;
                                                         string[] array = List_Content_Send.Split(new char[] { ',' });
-                                                        string[] array2 = List_Content_Send.Split(new char[] { ',' });
-                                                        List_Content_Send = value.Replace(array[Math.Max(array2.Length - 2, 0)], "").Replace(",,", ",").TrimStart(',');
+                                                        List_Content_Send = List_Content_Send.Replace(array[Math.Max(array.Length - 2, 0)], "").Replace(",,", ",").TrimStart(',');
                                                     }
                                                 }
 
@@ -1171,10 +1169,8 @@ namespace GARRERIA.HrmTimeCalculate
                                                     {
                                                         if (List_Content_Send.Length > 0)
                                                         {
-                                                            string value = List_Content_Send;
                                                             string[] array = List_Content_Send.Split(new char[] { ',' });
-                                                            string[] array2 = List_Content_Send.Split(new char[] { ',' });
-                                                            List_Content_Send = value.Replace(array[Math.Max(array2.Length - 2, 0)], "").Replace(",,", ",").TrimStart(',');
+                                                            List_Content_Send = List_Content_Send.Replace(array[Math.Max(array.Length - 2, 0)], "").Replace(",,", ",").TrimStart(',');
                                                         }
                                                     }
 

@@ -58,7 +58,6 @@ namespace GARRERIA.HrmTimeCalculate
 
         private void OnCalculateElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            string _Error = string.Empty;
             bool isRunner = false;
             try
             {
@@ -89,7 +88,7 @@ namespace GARRERIA.HrmTimeCalculate
                         isCalculating = true;
                     }
                 }
-                bool mailSent = SendMailServiceAuto(mainSystem);
+                SendMailServiceAuto(mainSystem);
                 return;
             }
             catch (Exception ex)
@@ -98,8 +97,7 @@ namespace GARRERIA.HrmTimeCalculate
                 {
                     isCalculating = false;
                 }
-                _Error = ex.Message;
-                mainSystem.WriteToFile(_Error);
+                mainSystem.WriteToFile(ex.Message);
                 return;
             }
             finally
