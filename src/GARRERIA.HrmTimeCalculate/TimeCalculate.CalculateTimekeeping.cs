@@ -1046,7 +1046,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 Hr_Employee_Leave dtLeaveApproved = new Hr_Employee_Leave(mainSystem, EmbeddedData.ReadInt32(1184) != 0);
                                 dtLeaveApproved.Condittion = String.Format("LEAVE_STATUS = N'{0}' and MAX(NGAY_APPLY) >= (select sysdate - {1} from dual)", Hr_Employee_Leave_Status.Wait, Number_Day_Approved);
                                 dtLeaveApproved.LoadData();
-                                Job_Transaction fmtransactionSalaryPR = new Job_Transaction(mainSystem, EmbeddedData.ReadInt32(1188) != 0);
+                                Job_Transaction jobTransaction = new Job_Transaction(mainSystem, EmbeddedData.ReadInt32(1188) != 0);
                                 using (DbConnection conn = mainSystem.DbMain.CreateConnection())
                                 {
                                     try
@@ -1154,32 +1154,32 @@ namespace GARRERIA.HrmTimeCalculate
                                 {
                                     if (dt.Rows.Count > 0)
                                     {
-                                        string Result_send_email7 = string.Empty;
+                                        string layoutFile = string.Empty;
                                         DevExpress.XtraReports.UI.XtraReport rp = mainSystem.ReportTemplate;
                                         string vsql = "SELECT ID FROM TBL_COMMON_FILE F WHERE F.DOC_ID = (SELECT ID FROM TMP_HR_EMPLOYEE_PERMISSION T WHERE T.CREATED_USER ='SYSTEM' AND ROWNUM <= 1)";
-                                        DbCommand commandText = mainSystem.DbMain.GetSqlStringCommand(vsql);
-                                        object varRP = mainSystem.DbMain.ExecuteScalar(commandText);
-                                        if (varRP != null)
+                                        DbCommand layoutCommand = mainSystem.DbMain.GetSqlStringCommand(vsql);
+                                        object layoutFileId = mainSystem.DbMain.ExecuteScalar(layoutCommand);
+                                        if (layoutFileId != null)
                                         {
-                                            Result_send_email7 = GARRERIA.Base.Forms.FrmTranPrint.GetFile(mainSystem, Convert.ToDecimal(varRP));
+                                            layoutFile = GARRERIA.Base.Forms.FrmTranPrint.GetFile(mainSystem, Convert.ToDecimal(layoutFileId));
                                         }
 
                                         rp = new Rpt_Hr_Employee_Permission(mainSystem, "SYSTEM",
-                                            Result_send_email7, 1, dtStart, dtEnd, "");
-                                        string svalue = string.Empty;
+                                            layoutFile, 1, dtStart, dtEnd, "");
+                                        string reportHtml = string.Empty;
                                         if (rp != null)
                                         {
                                             MemoryStream ms = new MemoryStream();
                                             try
                                             {
-                                                rp.ExportToHtml(ms, HtmlExportOptionsCache.Value);
+                                                rp.ExportToHtml(ms, new DevExpress.XtraPrinting.HtmlExportOptions { EmbedImagesInHTML = true });
                                                 ms.Seek(0, SeekOrigin.Begin);
-                                                svalue = new StreamReader(ms).ReadToEnd();
+                                                reportHtml = new StreamReader(ms).ReadToEnd();
                                             }
                                             catch (GARRERIAException ex) { throw ex; } finally { ms.Close(); ms.Flush(); }
                                         }
                                         GARRERIA.ShareBusiness.HR.Sys_SendMail sendmail = new GARRERIA.ShareBusiness.HR.Sys_SendMail(mainSystem);
-                                        sendmail.htmlBody = svalue;
+                                        sendmail.htmlBody = reportHtml;
                                         sendmail.subject_mail = rp.ExportOptions.Email.Subject;
                                         sendmail.list_to = String.Join(";", dt.Rows.Cast<DataRow>().Select(r => r["EMAIL"].ToString()));
                                         sendmail.Send_Mail(false);
@@ -1220,7 +1220,7 @@ namespace GARRERIA.HrmTimeCalculate
                             string Result_send_email3 = "";
                             string Result_send_email4 = "";
                             string Result_send_email6 = string.Empty;
-                            string Result_send_email8 = string.Empty;
+                            string employeeIds = string.Empty;
 
                             try
                             {
@@ -1243,16 +1243,16 @@ namespace GARRERIA.HrmTimeCalculate
                                 DataTable dt1 = mainSystem.DbMain.LoadDataTable(dbCommand, "SYSTEM");
                                 foreach (DataRow rw in dt1.Rows)
                                 {
-                                    Result_send_email8 = Result_send_email8 + StringTable.ReadString(509) + rw["Employee_Id"].ToString();
+                                    employeeIds = employeeIds + StringTable.ReadString(509) + rw["Employee_Id"].ToString();
                                 }
-                                if (Result_send_email8.Length > 3)
+                                if (employeeIds.Length > 3)
                                 {
-                                    Result_send_email8 = Result_send_email8.Remove(0, 1);
+                                    employeeIds = employeeIds.Remove(0, 1);
                                     new Hr_Employee_Permission_Approval(mainSystem, EmbeddedData.ReadInt32(1372) != 0)
                                     {
                                         Day_Start = dtStart.Date,
                                         Day_End = dtEnd.Date,
-                                        Employee_Id = Result_send_email8,
+                                        Employee_Id = employeeIds,
                                         Type_Permission = GARRERIA.ShareBusiness.HR.Dm_Type_Premission_Approval.TK_Premission,
                                         Type_Table = GARRERIA.ShareBusiness.HR.Dm_Type_Premission_Approval.All_Table,
                                         Status_Id = GARRERIA.ShareBusiness.HR.Dm_Type_Premission_Approval.Approve,

@@ -154,15 +154,4 @@ namespace HrmTimeService
             return doubleValues[offset];
         }
     }
-
-    internal static class HtmlExportOptionsCache
-    {
-        private static readonly System.Lazy<DevExpress.XtraPrinting.HtmlExportOptions> value =
-            new System.Lazy<DevExpress.XtraPrinting.HtmlExportOptions>(() => new DevExpress.XtraPrinting.HtmlExportOptions { EmbedImagesInHTML = true });
-
-        public static DevExpress.XtraPrinting.HtmlExportOptions Value
-        {
-            get { return value.Value; }
-        }
-    }
 }
