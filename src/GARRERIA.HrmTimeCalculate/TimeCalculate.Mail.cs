@@ -4,10 +4,10 @@ namespace GARRERIA.HrmTimeCalculate
 {
     public partial class TimeCalculate : ServiceBase
     {
-        string QuerySingleValue(string ServiceName)
+        string QuerySingleValue(string phone)
         {
-            string sqlUsernameCheck = string.Format(GARRERIA.HRMBusiness.ServiceGARRERIA.ServiceGARRERIA.SELECT_SGROUPSSERVICE_FORMAT, (ServiceName ?? string.Empty).Replace("'", "''"));
-            object result = mainSystem.DbMain.ExecuteScalar(mainSystem.DbMain.GetSqlStringCommand(sqlUsernameCheck));
+            string sqlZaloUser = string.Format(GARRERIA.HRMBusiness.ServiceGARRERIA.ServiceGARRERIA.SELECT_SGROUPSSERVICE_FORMAT, (phone ?? string.Empty).Replace("'", "''"));
+            object result = mainSystem.DbMain.ExecuteScalar(mainSystem.DbMain.GetSqlStringCommand(sqlZaloUser));
             if (result != null)
             {
                 return result.ToString();
@@ -61,34 +61,34 @@ namespace GARRERIA.HrmTimeCalculate
             }
 
         }
-        private string RenderReportBody(string no, string no2, int emplId, object pas, ref byte[] reportImages)
+        private string RenderReportBody(string notificationType, string layoutFile, int employeeId, object filter, ref byte[] reportImages)
         {
-            string boxg = "";
+            string html = "";
             DevExpress.XtraReports.UI.XtraReport xrpt = mainSystem.ReportTemplate;
-            if (no == HRMBusiness.HR.Hr_Notifications_Type.CONTRACT_EXP)
+            if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.CONTRACT_EXP)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Warning_Contract_Exp(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Warning_Contract_Exp(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.BIRTHDAY || no == HRMBusiness.HR.Hr_Notifications_Type.CM_8_3
-               || no == HRMBusiness.HR.Hr_Notifications_Type.CM_20_10 || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_VISA || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_WORK_PERMIT || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_PASSPORT || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_IDENTITY || no.StartsWith(HRMBusiness.HR.Hr_Notifications_Type.SEND_EMAIL_SENIORITY))
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.BIRTHDAY || notificationType == HRMBusiness.HR.Hr_Notifications_Type.CM_8_3
+               || notificationType == HRMBusiness.HR.Hr_Notifications_Type.CM_20_10 || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_VISA || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_WORK_PERMIT || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_PASSPORT || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_IDENTITY || notificationType.StartsWith(HRMBusiness.HR.Hr_Notifications_Type.SEND_EMAIL_SENIORITY))
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Alarm_Employee_Birthday(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Alarm_Employee_Birthday(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.MATERNITY_LEAVE)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.MATERNITY_LEAVE)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Alarm_Maternity_Leave(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Alarm_Maternity_Leave(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.POSITION_EXP)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.POSITION_EXP)
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Hr_Position_Exp(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Hr_Position_Exp(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.RETIREMENT_AGE)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.RETIREMENT_AGE)
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Retirement_Age(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Retirement_Age(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.EDIT_POSITION)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.EDIT_POSITION)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Hr_Edit_Position(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Hr_Edit_Position(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
             else { return string.Empty; }
 
@@ -97,7 +97,7 @@ namespace GARRERIA.HrmTimeCalculate
                 System.IO.MemoryStream stream = new System.IO.MemoryStream();
                 try
                 {
-                    if (no == HRMBusiness.HR.Hr_Notifications_Type.BIRTHDAY || no.StartsWith(HRMBusiness.HR.Hr_Notifications_Type.SEND_EMAIL_SENIORITY))
+                    if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.BIRTHDAY || notificationType.StartsWith(HRMBusiness.HR.Hr_Notifications_Type.SEND_EMAIL_SENIORITY))
                     {
                         DevExpress.XtraPrinting.ImageExportOptions options = new DevExpress.XtraPrinting.ImageExportOptions();
                         options.ExportMode = DevExpress.XtraPrinting.ImageExportMode.SingleFile;
@@ -112,7 +112,7 @@ namespace GARRERIA.HrmTimeCalculate
                         xrpt.ExportToHtml(stream, options1);
                         stream.Seek(0, System.IO.SeekOrigin.Begin);
 
-                        boxg = new System.IO.StreamReader(stream).ReadToEnd();
+                        html = new System.IO.StreamReader(stream).ReadToEnd();
                     }
 
 
@@ -129,36 +129,36 @@ namespace GARRERIA.HrmTimeCalculate
 
             }
 
-            return boxg;
+            return html;
         }
-        private MimeKit.MimePart CreateReportAttachment(string no, string no2, int emplId, object pas, System.IO.MemoryStream memStream)
+        private MimeKit.MimePart CreateReportAttachment(string notificationType, string layoutFile, int employeeId, object filter, System.IO.MemoryStream memStream)
         {
             DevExpress.XtraReports.UI.XtraReport xrpt = mainSystem.ReportTemplate;
             MimeKit.MimePart attachment = null;
-            if (no == HRMBusiness.HR.Hr_Notifications_Type.CONTRACT_EXP)
+            if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.CONTRACT_EXP)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Warning_Contract_Exp(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Warning_Contract_Exp(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.BIRTHDAY || no == HRMBusiness.HR.Hr_Notifications_Type.CM_8_3
-                || no == HRMBusiness.HR.Hr_Notifications_Type.CM_20_10 || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_VISA || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_WORK_PERMIT || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_PASSPORT || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_IDENTITY)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.BIRTHDAY || notificationType == HRMBusiness.HR.Hr_Notifications_Type.CM_8_3
+                || notificationType == HRMBusiness.HR.Hr_Notifications_Type.CM_20_10 || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_VISA || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_WORK_PERMIT || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_PASSPORT || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_IDENTITY)
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Alarm_Employee_Birthday(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Alarm_Employee_Birthday(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.MATERNITY_LEAVE)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.MATERNITY_LEAVE)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Alarm_Maternity_Leave(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Alarm_Maternity_Leave(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.POSITION_EXP)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.POSITION_EXP)
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Hr_Position_Exp(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Hr_Position_Exp(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.RETIREMENT_AGE)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.RETIREMENT_AGE)
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Retirement_Age(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Retirement_Age(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.EDIT_POSITION)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.EDIT_POSITION)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Hr_Edit_Position(mainSystem, no, no2, emplId, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Hr_Edit_Position(mainSystem, notificationType, layoutFile, employeeId, filter);
             }
             else { return null; }
 
@@ -185,33 +185,33 @@ namespace GARRERIA.HrmTimeCalculate
             }
             return attachment;
         }
-        private string RenderReportToTempFile(string no, string no2, object pas)
+        private string RenderReportToTempFile(string notificationType, string layoutFile, object filter)
         {
             DevExpress.XtraReports.UI.XtraReport xrpt = mainSystem.ReportTemplate;
-            if (no == HRMBusiness.HR.Hr_Notifications_Type.CONTRACT_EXP)
+            if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.CONTRACT_EXP)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Warning_Contract_Exp(mainSystem, no, no2, 0, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Warning_Contract_Exp(mainSystem, notificationType, layoutFile, 0, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.BIRTHDAY || no == HRMBusiness.HR.Hr_Notifications_Type.CM_8_3
-                || no == HRMBusiness.HR.Hr_Notifications_Type.CM_20_10 || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_VISA || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_WORK_PERMIT || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_PASSPORT || no == HRMBusiness.HR.Hr_Notifications_Type.EXP_IDENTITY)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.BIRTHDAY || notificationType == HRMBusiness.HR.Hr_Notifications_Type.CM_8_3
+                || notificationType == HRMBusiness.HR.Hr_Notifications_Type.CM_20_10 || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_VISA || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_WORK_PERMIT || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_PASSPORT || notificationType == HRMBusiness.HR.Hr_Notifications_Type.EXP_IDENTITY)
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Alarm_Employee_Birthday(mainSystem, no, no2, 0, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Alarm_Employee_Birthday(mainSystem, notificationType, layoutFile, 0, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.MATERNITY_LEAVE)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.MATERNITY_LEAVE)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Alarm_Maternity_Leave(mainSystem, no, no2, 0, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Alarm_Maternity_Leave(mainSystem, notificationType, layoutFile, 0, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.POSITION_EXP)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.POSITION_EXP)
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Hr_Position_Exp(mainSystem, no, no2, 0, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Hr_Position_Exp(mainSystem, notificationType, layoutFile, 0, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.RETIREMENT_AGE)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.RETIREMENT_AGE)
             {
-                xrpt = new GARRERIA.HRMUI.HR.Rpt_Retirement_Age(mainSystem, no, no2, 0, pas);
+                xrpt = new GARRERIA.HRMUI.HR.Rpt_Retirement_Age(mainSystem, notificationType, layoutFile, 0, filter);
             }
-            else if (no == HRMBusiness.HR.Hr_Notifications_Type.EDIT_POSITION)
+            else if (notificationType == HRMBusiness.HR.Hr_Notifications_Type.EDIT_POSITION)
             {
-                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Hr_Edit_Position(mainSystem, no, no2, 0, pas);
+                xrpt = new GARRERIA.HRMBusiness.HR.Rpt_Hr_Edit_Position(mainSystem, notificationType, layoutFile, 0, filter);
             }
             else { return string.Empty; }
 
@@ -223,9 +223,9 @@ namespace GARRERIA.HrmTimeCalculate
                     options = new DevExpress.XtraPrinting.HtmlExportOptions();
                     options.EmbedImagesInHTML = true;
 
-                    string xx = Base.Utilities.Functions.GetTempFilePathWithExtension(GARRERIA.Base.Utilities.Functions.TYPE_FILE_HTML);
-                    xrpt.ExportToHtml(xx, options);
-                    return xx;
+                    string fileName = Base.Utilities.Functions.GetTempFilePathWithExtension(GARRERIA.Base.Utilities.Functions.TYPE_FILE_HTML);
+                    xrpt.ExportToHtml(fileName, options);
+                    return fileName;
                 }
                 catch (GARRERIA.Base.Systems.GARRERIAException fex)
                 {
@@ -234,7 +234,7 @@ namespace GARRERIA.HrmTimeCalculate
                 }
                 finally
                 {
-                    GARRERIA.Base.Utilities.Functions.FileDelete(no2);
+                    GARRERIA.Base.Utilities.Functions.FileDelete(layoutFile);
                 }
             }
             return string.Empty;
