@@ -56,7 +56,7 @@ namespace GARRERIA.HrmTimeCalculate
                 }
                 bool bPRO_AUTO_CALCULATE_TIMEKEEP = true;
                 int hourService = 0;
-                int MinSeconds = 0;
+                int minuteService = 0;
                 dataRow = null;
                 string Result_send_email = string.Empty;
                 string Result_SendTo = string.Empty;
@@ -90,7 +90,7 @@ namespace GARRERIA.HrmTimeCalculate
                                     Result_SendTo = dr_SendMail["EMAIL_TO"].ToString();
                                     dataRow = dr_SendMail;
                                     hourService = tim_SendMail.Hour;
-                                    MinSeconds = tim_SendMail.Minute;
+                                    minuteService = tim_SendMail.Minute;
                                     mainSystem.SendNotificationMessage(StringTable.ReadString(715) + Result_send_email + StringTable.ReadString(758) + Result_SendTo + tim_SendMail.ToShortTimeString());
                                     break;
                                 }
@@ -102,9 +102,9 @@ namespace GARRERIA.HrmTimeCalculate
                 {
                     if (bPRO_AUTO_CALCULATE_TIMEKEEP)
                     {
-                        statusText = dataRow["MENU_REPORT_ID"].ToString().ToUpper();
+                        serviceType = dataRow["MENU_REPORT_ID"].ToString().ToUpper();
                         #region "Function Notification_Report_Email"
-                        if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                 Hr_Service_Type.NOTIFICATION_REPORT_EMAIL))
                         {
                             string Result_send_email2 = string.Empty;
@@ -126,7 +126,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email2, string.Empty))
                                 {
                                     Result_send_email2 = StringTable.ReadString(811);
@@ -141,12 +141,12 @@ namespace GARRERIA.HrmTimeCalculate
                         #endregion
 
                         #region "Function SYNC_MCC"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                             Hr_Service_Type.SYNC_MCC))
                         {
                             string Result_send_email1 = "";
                             string Result_send_email2 = "";
-                            DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                            DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                             try
                             {
                                 mainSystem.SystemVars.LoadData();
@@ -220,16 +220,16 @@ namespace GARRERIA.HrmTimeCalculate
                         #endregion
 
                         #region "BPRO_TIMEKEEP"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                     Hr_Service_Type.TIMEKEEPING) ||
-                            Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                            Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                     Hr_Service_Type.CALC_AND_SEND_TIMECHECK))
                         {
                             string List_Sheet = string.Empty;
                             string List_Employee = string.Empty;
                             string Result_send_email3 = string.Empty;
                             string Result_send_email4 = string.Empty;
-                            int Iddevicecopy = EmbeddedData.ReadInt32(168);
+                            int deviceId = EmbeddedData.ReadInt32(168);
                             string Serial_Number = "";
                             string CommPortReader = "";
                             string IPAddress = string.Empty;
@@ -269,7 +269,7 @@ namespace GARRERIA.HrmTimeCalculate
                                 IsCalcAndSend = true;
                             }
                             DateTime Today_Date = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day);
-                            DateTime Ti_start = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                            DateTime Ti_start = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                             try
                             {
                                 try
@@ -292,7 +292,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                 {
                                                     try
                                                     {
-                                                        Iddevicecopy = Convert.ToInt32(rowItem["SERIESID"]);
+                                                        deviceId = Convert.ToInt32(rowItem["SERIESID"]);
                                                         Serial_Number = rowItem["SERIAL_NUMBER"].ToString();
                                                         CommPortReader = rowItem[StringTable.ReadString(1793)].ToString();
                                                         IPAddress = rowItem["IPADDRESS"].ToString();
@@ -304,14 +304,14 @@ namespace GARRERIA.HrmTimeCalculate
                                                             CommKey = keyNumber.ToString();
                                                         }
                                                         globalID = EmbeddedData.ReadInt32(220);
-                                                        mainSystem.SendNotificationMessage(StringTable.ReadString(1859) + Iddevicecopy.ToString() +
+                                                        mainSystem.SendNotificationMessage(StringTable.ReadString(1859) + deviceId.ToString() +
                                                             StringTable.ReadString(1880) + IPAddress +
                                                             StringTable.ReadString(1893) + rowItem["STATUS"].ToString() +
                                                             StringTable.ReadString(1778) + DateTime.Now.ToLongTimeString());
                                                         if (Convert.ToInt16(rowItem["STATUS"]) == EmbeddedData.ReadInt32(260) &&
                                                             (LIST_TIME_DEVICE_TYPE_CHAMCONG.Length == 0 ||
                                                             Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.InList(
-                                                                    Iddevicecopy.ToString(),
+                                                                    deviceId.ToString(),
                                                                     LIST_TIME_DEVICE_TYPE_CHAMCONG)))
                                                         {
                                                             bool Auto = false;
@@ -319,7 +319,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                 CommPortReader.ToUpper(),
                                                                 Device_Sdk_Type.PL.ToUpper()))
                                                             {
-                                                                Auto = timeDevice.GetZkAccess_TimeLog(Iddevicecopy,
+                                                                Auto = timeDevice.GetZkAccess_TimeLog(deviceId,
                                                                     IPAddress, ComPort, CommKey, TimeOut,
                                                                     EmbeddedData.ReadInt32(268) != 0,
                                                                     Today_Date, EmbeddedData.ReadInt32(272) != 0,
@@ -337,7 +337,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                             if (!Auto)
                                                             {
                                                                 string errorText = mainSystem.ResourceManager.GetString(StringTable.ReadString(1927), StringTable.ReadString(1948)) +
-                                                                    Iddevicecopy.ToString() + StringTable.ReadString(1975) +
+                                                                    deviceId.ToString() + StringTable.ReadString(1975) +
                                                                     Serial_Number + StringTable.ReadString(1978) +
                                                                     rowItem["IPADDRESS"].ToString() +
                                                                     mainSystem.ResourceManager.GetString(StringTable.ReadString(1991), StringTable.ReadString(2026)) +
@@ -362,7 +362,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                 {
                                                     List_Employee = List_Employee +
                                                         mainSystem.ResourceManager.GetString(StringTable.ReadString(1927), StringTable.ReadString(2303)) +
-                                                        Iddevicecopy.ToString() + StringTable.ReadString(1975) +
+                                                        deviceId.ToString() + StringTable.ReadString(1975) +
                                                         Serial_Number +
                                                         mainSystem.ResourceManager.GetString(StringTable.ReadString(1991), StringTable.ReadString(2026)) +
                                                         value +
@@ -836,7 +836,7 @@ namespace GARRERIA.HrmTimeCalculate
                         #endregion
 
                         #region "Function NOTIFICATION"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText, Hr_Service_Type.NOTIFICATION))
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType, Hr_Service_Type.NOTIFICATION))
                         {
                             string Result_send_email1 = string.Empty;
                             string Result_send_email2 = StringTable.ReadString(786);
@@ -861,7 +861,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(3270);
@@ -875,7 +875,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "Function NOTIFICATION_LATE_EARLY_EVERYDAY"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                        Hr_Service_Type.NOTIFICATION_LATE_EARLY_EVERYDAY))
                         {
                             string Result_send_email1 = string.Empty;
@@ -897,7 +897,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(3388);
@@ -911,7 +911,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "Function NOTIFICATION_LATE_EARLY_FIRST_OF_WEEK"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                        Hr_Service_Type.NOTIFICATION_LATE_EARLY_FIRST_OF_WEEK))
                         {
                             string Result_send_email1 = string.Empty;
@@ -933,7 +933,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(3586);
@@ -947,7 +947,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "AUTO_APPROVED_LEAVE_ABOUT"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                         Hr_Service_Type.AUTO_APPROVED_LEAVE_ABOUT))
                         {
                             string Result_send_email1 = string.Empty;
@@ -1015,7 +1015,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(4075);
@@ -1029,7 +1029,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "AUTO_APPROVED_LEAVE_ABOUT_DX"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                         Hr_Service_Type.AUTO_APPROVED_LEAVE_ABOUT_DX))
                         {
                             string Result_send_email1 = string.Empty;
@@ -1099,7 +1099,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(4075);
@@ -1113,7 +1113,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "AUTO_CREATE_NEW_EMPLOYEE_PER"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                         Hr_Service_Type.AUTO_CREATE_NEW_EMPLOYEE_PER))
                         {
                             string Result_send_email1 = string.Empty;
@@ -1194,7 +1194,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty) && Result_send_email6.Length <= 1)
                                 {
                                     Result_send_email1 = StringTable.ReadString(5614);
@@ -1212,7 +1212,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "AUTO_APPROVED_HR_PERMISSION"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                         Hr_Service_Type.AUTO_APPROVED_HR_PERMISSION))
                         {
                             string Result_send_email1 = string.Empty;
@@ -1269,7 +1269,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(6237);
@@ -1287,7 +1287,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "AUTO_END_HR_TRAVEL_BUSSINESS_TIMEKEEPING"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                         Hr_Service_Type.AUTO_END_HR_TRAVEL_BUSSINESS_TIMEKEEPING))
                         {
                             string Result_send_email1 = string.Empty;
@@ -1311,7 +1311,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(6409);
@@ -1329,7 +1329,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "AUTO_APPROVED_HR_EMPLOYEE_LEAVE"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                         Hr_Service_Type.AUTO_APPROVED_HR_EMPLOYEE_LEAVE))
                         {
                             string Result_send_email1 = string.Empty;
@@ -1469,7 +1469,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(6858);
@@ -1487,7 +1487,7 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         #endregion
                         #region "TK_AUTO_DELETE_EMPLOYEE_NVIEC"
-                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(statusText,
+                        else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(serviceType,
                                                         Hr_Service_Type.TK_AUTO_DELETE_EMPLOYEE_NVIEC))
                         {
                             string Result_send_email1 = string.Empty;
@@ -1540,7 +1540,7 @@ namespace GARRERIA.HrmTimeCalculate
                             {
                                 calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, false);
                                 lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, MinSeconds, 0);
+                                DateTime Timework = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, hourService, minuteService, 0);
                                 if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(Result_send_email1, string.Empty))
                                 {
                                     Result_send_email1 = StringTable.ReadString(9441);

@@ -19,17 +19,17 @@ namespace GARRERIA.HrmTimeCalculate
 			{
 				calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, true);
 				lastRunDate = Functions.GetDateTimeServer(mainSystem);
-				DateTime d2timeserver = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, lastRunDate.Hour, lastRunDate.Minute, 0);
-				string s1 = "Thành công"; 
+				DateTime timeWork = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, lastRunDate.Hour, lastRunDate.Minute, 0);
+				string noticeResult = "Thành công"; 
 				try
 				{
-					s1 = this.calculatorLog.Sent_Email_Notice_Service("Start", mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, lastRunDate);
+					noticeResult = this.calculatorLog.Sent_Email_Notice_Service("Start", mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, lastRunDate);
 				}
 				catch (Exception ex)
 				{
-					s1 = ex.Message;
+					noticeResult = ex.Message;
 				}
-				calculatorLog.Logging(d2timeserver, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, "Start", "", "", s1);
+				calculatorLog.Logging(timeWork, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, "Start", "", "", noticeResult);
 				calculatorLog.UpdateData();
 			}
 			catch (Exception ex)
@@ -52,17 +52,17 @@ namespace GARRERIA.HrmTimeCalculate
 			#region ghi log vao log
 			calculatorLog = new Hr_Calculate_Timer_Log(mainSystem, true);
 			lastRunDate = Functions.GetDateTimeServer(mainSystem);
-			DateTime d2timeserver = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, lastRunDate.Hour, lastRunDate.Minute, 0);
-			string s1 = "Thành công";
+			DateTime timeWork = new DateTime(lastRunDate.Year, lastRunDate.Month, lastRunDate.Day, lastRunDate.Hour, lastRunDate.Minute, 0);
+			string noticeResult = "Thành công";
 			try
 			{
-				s1 = this.calculatorLog.Sent_Email_Notice_Service("Stop", mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, lastRunDate);
+				noticeResult = this.calculatorLog.Sent_Email_Notice_Service("Stop", mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, lastRunDate);
 			}
 			catch (Exception ex)
 			{
-				s1 = ex.Message;
+				noticeResult = ex.Message;
 			}
-			calculatorLog.Logging(d2timeserver, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, "Stop", "", "", s1);
+			calculatorLog.Logging(timeWork, lastRunDate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP, "Stop", "", "", noticeResult);
 			calculatorLog.UpdateData();
 			#endregion
 		}

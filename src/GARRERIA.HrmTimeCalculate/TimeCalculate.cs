@@ -116,7 +116,7 @@ namespace GARRERIA.HrmTimeCalculate
         private Dm_Time_Device timeDevice;
         private DataRow dataRow;
         private DateTime lastRunDate = DateTime.Today;
-        private string statusText = string.Empty;
+        private string serviceType = string.Empty;
         private static bool isEnabled = false;
         private bool isCalculating = false;
         private System.ComponentModel.IContainer components;
