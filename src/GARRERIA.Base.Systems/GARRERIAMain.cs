@@ -36,7 +36,7 @@ namespace GARRERIA.Base.Systems
             LogFile = GetAppSetting("LogFile", Path.Combine(Path.GetDirectoryName(fMain.FilePath), "HrmTimeService.log"));
             try
             {
-                Time_service_Calculate = Convert.ToDouble(GetAppSetting("Time_service_Calculate", "60000"));
+                Time_service_Calculate = Convert.ToDouble(GetAppSetting("Time_service_Calculate", Time_service_Calculate.ToString()));
                 ConnectionStringSettings connection = fMain.ConnectionStrings.ConnectionStrings[ConnectionStringName];
                 if (connection == null)
                 {
@@ -87,16 +87,6 @@ namespace GARRERIA.Base.Systems
         }
 
         public void WriteToFile(string text)
-        {
-            WriteLine(LogFile, text);
-        }
-
-        public void WriteLog(string text)
-        {
-            WriteLine(LogFile, text);
-        }
-
-        public void Write_Log(string text)
         {
             WriteLine(LogFile, text);
         }

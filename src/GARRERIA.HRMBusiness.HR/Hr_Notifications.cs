@@ -91,7 +91,7 @@ namespace GARRERIA.HRMBusiness.HR
             }
             catch (Exception ex)
             {
-                mainSystem.Write_Log("SendSMS " + phone + ": " + ex.Message);
+                mainSystem.WriteToFile("SendSMS " + phone + ": " + ex.Message);
                 return "Lỗi gửi SMS: " + ex.Message;
             }
         }

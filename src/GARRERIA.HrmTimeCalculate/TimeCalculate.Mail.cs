@@ -42,11 +42,11 @@ namespace GARRERIA.HrmTimeCalculate
                         }
                         catch (Exception e) { }
                         #endregion
-                        garreriaMain.WriteLog("Start Send Mail... " + DateTime.Now.ToLongTimeString());
+                        garreriaMain.WriteToFile("Start Send Mail... " + DateTime.Now.ToLongTimeString());
                         //thực hiện send mail
                         new GARRERIA.HRMUI.Systems.HRM_Send_Email_Log(garreriaMain).Send(dayCount);
 
-                        garreriaMain.WriteLog("End Send Mail... " + DateTime.Now.ToLongTimeString());
+                        garreriaMain.WriteToFile("End Send Mail... " + DateTime.Now.ToLongTimeString());
                         isEnabled = false;
                     }
                 }

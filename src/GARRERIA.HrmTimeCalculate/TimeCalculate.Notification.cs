@@ -25,10 +25,10 @@ namespace GARRERIA.HrmTimeCalculate
             decimal img_file_id = 0;
             Guid mailGuId = Guid.Empty;
             decimal img_id = 0;
-            bool is_tab_mob = true;
+            bool email_Default_Redirect = true;
             try
             {
-                is_tab_mob = System.Convert.ToBoolean(mainSystem.SystemVars["EmailDefaultRedirect"].ToString());
+                email_Default_Redirect = System.Convert.ToBoolean(mainSystem.SystemVars["EmailDefaultRedirect"].ToString());
             }
             catch { }
             string message = string.Empty;
@@ -596,7 +596,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                 {
                                                                     mailGuId = Guid.NewGuid();
                                                                     string img_cache_cid = mailGuId.ToString();
-                                                                    if (is_tab_mob)
+                                                                    if (email_Default_Redirect)
                                                                     {
                                                                         img_cache_cid = @"cid:{{dataCid}}";
                                                                         __Hr_Notifications_Config.bytesImg = photo;
@@ -636,7 +636,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                         }
                                                         catch (Exception ex)
                                                         {
-                                                            mainSystem.Write_Log("SendEmail: " + ex.Message);
+                                                            mainSystem.WriteToFile("SendEmail: " + ex.Message);
                                                             status_Send_Email = 5;
                                                         }
                                                     }
@@ -782,7 +782,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                         zalo_Content = zalo_Content.Replace("{" + columnMail + "}", columnMail);
                                                                     }
                                                                 }
-                                                                mainSystem.Write_Log(Startdate.ToString() + phone_to_BD + zalo_Content + Msg_Content);
+                                                                mainSystem.WriteToFile(Startdate.ToString() + phone_to_BD + zalo_Content + Msg_Content);
                                                                 if (zalo_Content.Length < 10000)
                                                                 {
                                                                     zalo_User_Id = string.Empty;
@@ -798,12 +798,12 @@ namespace GARRERIA.HrmTimeCalculate
                                                                         if (phone_to_BD.Length > 0)
                                                                         {
                                                                             zalo_User_Id = QuerySingleValue(phone_to_BD);
-                                                                            mainSystem.Write_Log(Startdate.ToString() + phone_to_BD + zalo_Content + Msg_Content + "1");
+                                                                            mainSystem.WriteToFile(Startdate.ToString() + phone_to_BD + zalo_Content + Msg_Content + "1");
                                                                             check_SendMsg = _Hr_Zalo_Oa.SendMsgZaloBoolean(zalo_User_Id, phone_to_BD, zalo_Content, zalo_File, out zalo_Result);
                                                                             result_Send_Zalo = zalo_Result;
                                                                         }
                                                                     }
-                                                                    mainSystem.Write_Log(Startdate.ToString() + phone_to_BD + zalo_Content + Msg_Content + "2");
+                                                                    mainSystem.WriteToFile(Startdate.ToString() + phone_to_BD + zalo_Content + Msg_Content + "2");
                                                                     if (check_SendMsg)
                                                                     {
                                                                         status_Send_Zalo = 2;
@@ -818,7 +818,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                     }
                                                     #endregion
 
-                                                    mainSystem.Write_Log(Startdate.ToString() + phone_to_BD + Msg_Content + "3");
+                                                    mainSystem.WriteToFile(Startdate.ToString() + phone_to_BD + Msg_Content + "3");
                                                     List_Content_Send = string.Empty;
                                                     mailGuId = Guid.Empty;
                                                     _Hr_Notifications_Log.Logging(Startdate, mainSystem.UserInfo.ClientMachineName, mainSystem.UserInfo.ClientIP,
@@ -1308,7 +1308,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     {
                                                                         mailGuId = Guid.NewGuid();
                                                                         string img_cache_cid = mailGuId.ToString();
-                                                                        if (is_tab_mob)
+                                                                        if (email_Default_Redirect)
                                                                         {
                                                                             img_cache_cid = @"cid:{{dataCid}}";
                                                                             __Hr_Notifications_Config.bytesImg = photo;
