@@ -58,40 +58,40 @@ namespace GARRERIA.HrmTimeCalculate
                 int hourService = 0;
                 int minuteService = 0;
                 dataRow = null;
-                string Result_send_email = string.Empty;
-                string Result_SendTo = string.Empty;
+                string Email_From = string.Empty;
+                string Email_To = string.Empty;
 
                 if (calculator != null)
                 {
                     lastRunDate = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(mainSystem);
-                    DataView dvSendMail = new DataView(calculator.DataTable);
-                    dvSendMail.RowFilter = StringTable.ReadString(370);
-                    DataRow dr_SendMail = null;
-                    foreach (DataRowView drSendMail in dvSendMail)
+                    DataView dvSchedule = new DataView(calculator.DataTable);
+                    dvSchedule.RowFilter = StringTable.ReadString(370);
+                    DataRow dr_Schedule = null;
+                    foreach (DataRowView drvSchedule in dvSchedule)
                     {
-                        dr_SendMail = drSendMail.Row;
-                        if (dr_SendMail.RowState != DataRowState.Deleted)
+                        dr_Schedule = drvSchedule.Row;
+                        if (dr_Schedule.RowState != DataRowState.Deleted)
                         {
-                            if (dr_SendMail["REPORT_DAY"].ToString().Trim().Length >= 3)
+                            if (dr_Schedule["REPORT_DAY"].ToString().Trim().Length >= 3)
                             {
                                 if (!Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.InList(lastRunDate.DayOfWeek.ToString(),
-                                    dr_SendMail["REPORT_DAY"].ToString().Trim().Replace(StringTable.ReadString(506), StringTable.ReadString(509))))
+                                    dr_Schedule["REPORT_DAY"].ToString().Trim().Replace(StringTable.ReadString(506), StringTable.ReadString(509))))
                                 {
                                     continue;
                                 }
                             }
-                            DateTime tim_SendMail = Convert.ToDateTime(dr_SendMail["REPORT_TIME"]);
-                            if (tim_SendMail.Hour == lastRunDate.Hour)
+                            DateTime time_Schedule = Convert.ToDateTime(dr_Schedule["REPORT_TIME"]);
+                            if (time_Schedule.Hour == lastRunDate.Hour)
                             {
-                                if (tim_SendMail.Minute == lastRunDate.Minute)
+                                if (time_Schedule.Minute == lastRunDate.Minute)
                                 {
                                     bPRO_AUTO_CALCULATE_TIMEKEEP = true;
-                                    Result_send_email = dr_SendMail["EMAIL"].ToString();
-                                    Result_SendTo = dr_SendMail["EMAIL_TO"].ToString();
-                                    dataRow = dr_SendMail;
-                                    hourService = tim_SendMail.Hour;
-                                    minuteService = tim_SendMail.Minute;
-                                    mainSystem.SendNotificationMessage(StringTable.ReadString(715) + Result_send_email + StringTable.ReadString(758) + Result_SendTo + tim_SendMail.ToShortTimeString());
+                                    Email_From = dr_Schedule["EMAIL"].ToString();
+                                    Email_To = dr_Schedule["EMAIL_TO"].ToString();
+                                    dataRow = dr_Schedule;
+                                    hourService = time_Schedule.Hour;
+                                    minuteService = time_Schedule.Minute;
+                                    mainSystem.SendNotificationMessage(StringTable.ReadString(715) + Email_From + StringTable.ReadString(758) + Email_To + time_Schedule.ToShortTimeString());
                                     break;
                                 }
                             }
@@ -242,22 +242,22 @@ namespace GARRERIA.HrmTimeCalculate
                             bool SendMailPreviousDay = Convert.ToBoolean(mainSystem.SystemVars.GetValueByKeyField_SystemVariable(StringTable.ReadString(1467)).ToString());
                             bool SendMailToday = Convert.ToBoolean(mainSystem.SystemVars.GetValueByKeyField_SystemVariable(StringTable.ReadString(1532)).ToString());
                             bool CalculateFromMonthStart = Convert.ToBoolean(mainSystem.SystemVars.GetValueByKeyField_SystemVariable(StringTable.ReadString(1589)).ToString());
-                            bool SendOption1 = EmbeddedData.ReadInt32(184) != 0;
+                            bool SendEmployee = EmbeddedData.ReadInt32(184) != 0;
                             try
                             {
-                                SendOption1 = Convert.ToBoolean(dataRow[StringTable.ReadString(1644)]);
+                                SendEmployee = Convert.ToBoolean(dataRow[StringTable.ReadString(1644)]);
                             }
                             catch { }
-                            bool SendOption2 = EmbeddedData.ReadInt32(188) != 0;
+                            bool SendManager = EmbeddedData.ReadInt32(188) != 0;
                             try
                             {
-                                SendOption2 = Convert.ToBoolean(dataRow[StringTable.ReadString(1671)]);
+                                SendManager = Convert.ToBoolean(dataRow[StringTable.ReadString(1671)]);
                             }
                             catch { }
-                            bool SendOption3 = EmbeddedData.ReadInt32(192) != 0;
+                            bool SendHrAdmin = EmbeddedData.ReadInt32(192) != 0;
                             try
                             {
-                                SendOption3 = Convert.ToBoolean(dataRow[StringTable.ReadString(1696)]);
+                                SendHrAdmin = Convert.ToBoolean(dataRow[StringTable.ReadString(1696)]);
                             }
                             catch { }
                             string ReportDays = dataRow["REPORT_DAY"].ToString();
@@ -422,7 +422,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                         string Result_List = string.Empty;
                                                                         int Result_Count = EmbeddedData.ReadInt32(388);
                                                                         Result_Mail = new FrmOption_Send_TimeSheet_V4_Print(mainSystem, Time_Work).Sent_Email(ref Result_List, ref Result_Count, Time_Work, Date_Send,
-                                                                            SendOption1, SendOption2, SendOption3, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(392) != 0);
+                                                                            SendEmployee, SendManager, SendHrAdmin, Email_From, Email_To, EmbeddedData.ReadInt32(392) != 0);
                                                                         Result_send_email4 = Result_send_email4 + StringTable.ReadString(2550) + Result_Count.ToString() +
                                                                             StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                     }
@@ -435,7 +435,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                             string Result_List = string.Empty;
                                                                             int Result_Count = EmbeddedData.ReadInt32(440);
                                                                             Result_Mail = new FrmOption_Send_TimeSheet_V4_Print(mainSystem, Time_Work).Sent_Email(ref Result_List, ref Result_Count, Time_Work, Date_Send,
-                                                                                SendOption1, SendOption2, SendOption3, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(444) != 0);
+                                                                                SendEmployee, SendManager, SendHrAdmin, Email_From, Email_To, EmbeddedData.ReadInt32(444) != 0);
                                                                             Result_send_email4 = Result_send_email4 + StringTable.ReadString(2550) + Result_Count.ToString() +
                                                                                 StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                         }
@@ -449,7 +449,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                             Time_Work.TimeWorkTypeId = StringTable.ReadString(2510);
                                                                             Time_Work.LoadData();
                                                                             Result_Mail = new FrmOption_Send_TimeSheet_V4_Print(mainSystem, Time_Work).Sent_Email(ref Result_List, ref Result_Count, Time_Work, Date_Send,
-                                                                                SendOption1, SendOption2, SendOption3, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(496) != 0);
+                                                                                SendEmployee, SendManager, SendHrAdmin, Email_From, Email_To, EmbeddedData.ReadInt32(496) != 0);
                                                                             Result_send_email4 = Result_send_email4 + StringTable.ReadString(2550) + Result_Count.ToString() +
                                                                                 StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                         }
@@ -463,7 +463,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                             Time_Work.TimeWorkTypeId = StringTable.ReadString(2510);
                                                                             Time_Work.LoadData();
                                                                             Result_Mail = new FrmOption_Send_TimeSheet_V4_Print(mainSystem, Time_Work).Sent_Email(ref Result_List, ref Result_Count, Time_Work, Date_Send,
-                                                                                SendOption1, SendOption2, SendOption3, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(548) != 0);
+                                                                                SendEmployee, SendManager, SendHrAdmin, Email_From, Email_To, EmbeddedData.ReadInt32(548) != 0);
                                                                             Result_send_email4 = Result_send_email4 + StringTable.ReadString(2550) + Result_Count.ToString() +
                                                                                 StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                         }
@@ -517,7 +517,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     string Result_List = string.Empty;
                                                                     int Result_Count = EmbeddedData.ReadInt32(604);
                                                                     Result_Mail = new FrmOption_Send_TimeSheet_V4_Print(mainSystem, Time_Work_Today).Sent_Email(ref Result_List, ref Result_Count, Time_Work_Today, Today_Date,
-                                                                        SendOption1, SendOption2, SendOption3, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(608) != 0);
+                                                                        SendEmployee, SendManager, SendHrAdmin, Email_From, Email_To, EmbeddedData.ReadInt32(608) != 0);
                                                                     Result_send_email4 = StringTable.ReadString(2752) + Result_Count.ToString() +
                                                                         StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                 }
@@ -673,7 +673,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     string Result_List = string.Empty;
                                                                     int Result_Count = EmbeddedData.ReadInt32(828);
                                                                     Result_Mail = new FrmOption_Send_TimeSheet_Print(mainSystem, Time_Work).Sent_Email(ref Result_List, ref Result_Count, Time_Work, Date_Send,
-                                                                        SendOption1, SendOption2, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(832) != 0);
+                                                                        SendEmployee, SendManager, Email_From, Email_To, EmbeddedData.ReadInt32(832) != 0);
                                                                     Result_send_email4 = Result_send_email4 + StringTable.ReadString(2550) + Result_Count.ToString() +
                                                                         StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                 }
@@ -686,7 +686,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                         string Result_List = string.Empty;
                                                                         int Result_Count = EmbeddedData.ReadInt32(880);
                                                                         Result_Mail = new FrmOption_Send_TimeSheet_Print(mainSystem, Time_Work).Sent_Email(ref Result_List, ref Result_Count, Time_Work, Date_Send,
-                                                                            SendOption1, SendOption2, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(884) != 0);
+                                                                            SendEmployee, SendManager, Email_From, Email_To, EmbeddedData.ReadInt32(884) != 0);
                                                                         Result_send_email4 = Result_send_email4 + StringTable.ReadString(2550) + Result_Count.ToString() +
                                                                             StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                     }
@@ -701,7 +701,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                         Time_Work.LoadData();
                                                                         Time_Work.Is_diff_row = EmbeddedData.ReadInt32(940) != 0;
                                                                         Result_Mail = new FrmOption_Send_TimeSheet_Print(mainSystem, Time_Work).Sent_Email(ref Result_List, ref Result_Count, Time_Work, Date_Send,
-                                                                            SendOption1, SendOption2, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(944) != 0);
+                                                                            SendEmployee, SendManager, Email_From, Email_To, EmbeddedData.ReadInt32(944) != 0);
                                                                         Result_send_email4 = Result_send_email4 + StringTable.ReadString(2550) + Result_Count.ToString() +
                                                                             StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                     }
@@ -716,7 +716,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                         Time_Work.LoadData();
                                                                         Time_Work.Is_diff_row = EmbeddedData.ReadInt32(1000) != 0;
                                                                         Result_Mail = new FrmOption_Send_TimeSheet_Print(mainSystem, Time_Work).Sent_Email(ref Result_List, ref Result_Count, Time_Work, Date_Send,
-                                                                            SendOption1, SendOption2, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(1004) != 0);
+                                                                            SendEmployee, SendManager, Email_From, Email_To, EmbeddedData.ReadInt32(1004) != 0);
                                                                         Result_send_email4 = Result_send_email4 + StringTable.ReadString(2550) + Result_Count.ToString() +
                                                                             StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                                     }
@@ -783,7 +783,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                 string Result_List = string.Empty;
                                                                 int Result_Count = EmbeddedData.ReadInt32(1088);
                                                                 Result_Mail = new FrmOption_Send_TimeSheet_Print(mainSystem, Time_Work_Today).Sent_Email(ref Result_List, ref Result_Count, Time_Work_Today, Today_Date,
-                                                                    SendOption1, SendOption2, Result_send_email, Result_SendTo, EmbeddedData.ReadInt32(1092) != 0);
+                                                                    SendEmployee, SendManager, Email_From, Email_To, EmbeddedData.ReadInt32(1092) != 0);
                                                                 Result_send_email4 = StringTable.ReadString(2752) + Result_Count.ToString() +
                                                                     StringTable.ReadString(2408) + Result_List + Result_Mail;
                                                             }

@@ -899,7 +899,7 @@ namespace GARRERIA.HrmTimeCalculate
                                             }
                                         }
 
-                                        DataTable dtEmployeeNotifi = new Dm_Send_Notification_Auto(mainSystem, true).GetListPrOrgSendNotice();
+                                        DataTable dtPrOrgNotifi = new Dm_Send_Notification_Auto(mainSystem, true).GetListPrOrgSendNotice();
 
                                         Startdate = Functions.GetDateTimeServer(mainSystem);
                                         Startdate = new DateTime(Startdate.Year, Startdate.Month, Startdate.Day, Startdate.Hour, Startdate.Minute, 0);
@@ -907,7 +907,7 @@ namespace GARRERIA.HrmTimeCalculate
                                         bool allow_SendEmail = false;
                                         string List_Content_Send = string.Empty;
                                         bool is_Logged = false;
-                                        foreach (DataRow _RowConfig in dtEmployeeNotifi.Rows)
+                                        foreach (DataRow _RowPrOrg in dtPrOrgNotifi.Rows)
                                         {
                                             foreach (DataRow row in dataEmployees.Rows)
                                             {
@@ -918,7 +918,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                     if (row["PrOrg_Code_List"].ToString().Length > 0)
                                                     {
                                                         string prOrg_Code_List = row["PrOrg_Code_List"].ToString().Remove(row["PrOrg_Code_List"].ToString().Length - 1);
-                                                        if (prOrg_Code_List.Split(new char[] { ',' }).ToList().FindIndex(x => x == _RowConfig["PrOrg_Code"].ToString()) > -1)
+                                                        if (prOrg_Code_List.Split(new char[] { ',' }).ToList().FindIndex(x => x == _RowPrOrg["PrOrg_Code"].ToString()) > -1)
                                                         {
                                                             if (__Hr_Notifications_Config.check_had_log(_Hr_Notifications_Log.DataTable, _row["Notifications_config"].ToString(), row["MaNV"].ToString(), Startdate))
                                                             {
@@ -1175,7 +1175,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                     }
 
                                                     if (Convert.ToBoolean(_row["Send_Group"]) && (file_nameUp != string.Empty && (row_count == dataEmployees.Rows.Count && List_Content_Send.Length > 0))
-                                                        || (Convert.ToBoolean(_row["Send_Group"]) && (file_nameUp != string.Empty && (row_count == dataEmployees.Rows.Count * dtEmployeeNotifi.Rows.Count && List_Content_Send.Length > 0))
+                                                        || (Convert.ToBoolean(_row["Send_Group"]) && (file_nameUp != string.Empty && (row_count == dataEmployees.Rows.Count * dtPrOrgNotifi.Rows.Count && List_Content_Send.Length > 0))
                                                             || !Convert.ToBoolean(_row["Send_Group"]) && List_Content_Send.Length > 0))
                                                     {
                                                         string result_Send_Email = string.Empty;
@@ -1219,7 +1219,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                                 }
                                                             }
 
-                                                            foreach (var item in _RowConfig["Send_Warning_Email"].ToString().Split(new char[] { ';' }))
+                                                            foreach (var item in _RowPrOrg["Send_Warning_Email"].ToString().Split(new char[] { ';' }))
                                                             {
                                                                 if (item.Trim().Length > 0)
                                                                 {
