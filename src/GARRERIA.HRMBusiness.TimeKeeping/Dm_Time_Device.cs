@@ -23,10 +23,10 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
 
         // PL (access-control) devices: the punches of date, or all of them when readAll.
         public bool GetZkAccess_TimeLog(int deviceId, string ipAddress, int comPort, string commKey, int timeOut, bool readAll,
-            DateTime date, bool isService, ref string value, ref int globalID)
+            DateTime date, bool isService, ref string value, ref int records)
         {
             bool deleteEvent = Convert.ToBoolean(mainSystem.SystemVars.GetValueByKeyField_SystemVariable(StringTable.ReadString(1404)).ToString());
-            return Download(mainSystem, deviceId, ipAddress, comPort, commKey, readAll ? DateTime.MinValue : date, date, deleteEvent, ref value, ref globalID);
+            return Download(mainSystem, deviceId, ipAddress, comPort, commKey, readAll ? DateTime.MinValue : date, date, deleteEvent, ref value, ref records);
         }
 
         // Both kinds of device: reads the punches of the days fromDate..toDate, keeps the new ones in HR_TIME_LOG and clears

@@ -231,12 +231,12 @@ namespace GARRERIA.HrmTimeCalculate
                             string Result_send_email4 = string.Empty;
                             int deviceId = EmbeddedData.ReadInt32(168);
                             string Serial_Number = "";
-                            string CommPortReader = "";
+                            string SdkType = "";
                             string IPAddress = string.Empty;
                             int ComPort = EmbeddedData.ReadInt32(172);
                             string CommKey = "";
                             int TimeOut = EmbeddedData.ReadInt32(176);
-                            int globalID = EmbeddedData.ReadInt32(180);
+                            int Record_Count = EmbeddedData.ReadInt32(180);
                             mainSystem.SystemVars.LoadData();
                             bool OptionDeleteEvent = Convert.ToBoolean(mainSystem.SystemVars.GetValueByKeyField_SystemVariable(StringTable.ReadString(1404)).ToString());
                             bool SendMailPreviousDay = Convert.ToBoolean(mainSystem.SystemVars.GetValueByKeyField_SystemVariable(StringTable.ReadString(1467)).ToString());
@@ -294,7 +294,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                     {
                                                         deviceId = Convert.ToInt32(rowItem["SERIESID"]);
                                                         Serial_Number = rowItem["SERIAL_NUMBER"].ToString();
-                                                        CommPortReader = rowItem[StringTable.ReadString(1793)].ToString();
+                                                        SdkType = rowItem[StringTable.ReadString(1793)].ToString();
                                                         IPAddress = rowItem["IPADDRESS"].ToString();
                                                         ComPort = Convert.ToInt16(rowItem["COM_PORT"]);
                                                         CommKey = "";
@@ -303,7 +303,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                         {
                                                             CommKey = keyNumber.ToString();
                                                         }
-                                                        globalID = EmbeddedData.ReadInt32(220);
+                                                        Record_Count = EmbeddedData.ReadInt32(220);
                                                         mainSystem.SendNotificationMessage(StringTable.ReadString(1859) + deviceId.ToString() +
                                                             StringTable.ReadString(1880) + IPAddress +
                                                             StringTable.ReadString(1893) + rowItem["STATUS"].ToString() +
@@ -314,27 +314,27 @@ namespace GARRERIA.HrmTimeCalculate
                                                                     deviceId.ToString(),
                                                                     LIST_TIME_DEVICE_TYPE_CHAMCONG)))
                                                         {
-                                                            bool Auto = false;
+                                                            bool Downloaded = false;
                                                             if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.Equals(
-                                                                CommPortReader.ToUpper(),
+                                                                SdkType.ToUpper(),
                                                                 Device_Sdk_Type.PL.ToUpper()))
                                                             {
-                                                                Auto = timeDevice.GetZkAccess_TimeLog(deviceId,
+                                                                Downloaded = timeDevice.GetZkAccess_TimeLog(deviceId,
                                                                     IPAddress, ComPort, CommKey, TimeOut,
                                                                     EmbeddedData.ReadInt32(268) != 0,
                                                                     Today_Date, EmbeddedData.ReadInt32(272) != 0,
-                                                                    ref value, ref globalID);
+                                                                    ref value, ref Record_Count);
                                                             }
                                                             else
                                                             {
-                                                                Auto = ConnectDeviceNew_SDK.GetAttLogPeriod(mainSystem, rowItem,
+                                                                Downloaded = ConnectDeviceNew_SDK.GetAttLogPeriod(mainSystem, rowItem,
                                                                          DateTime.Today, DateTime.Today,
                                                                          ref value,
                                                                          EmbeddedData.ReadInt32(276) != 0,
                                                                          OptionDeleteEvent);
                                                             }
 
-                                                            if (!Auto)
+                                                            if (!Downloaded)
                                                             {
                                                                 string errorText = mainSystem.ResourceManager.GetString(StringTable.ReadString(1927), StringTable.ReadString(1948)) +
                                                                     deviceId.ToString() + StringTable.ReadString(1975) +
@@ -367,7 +367,7 @@ namespace GARRERIA.HrmTimeCalculate
                                                         mainSystem.ResourceManager.GetString(StringTable.ReadString(1991), StringTable.ReadString(2026)) +
                                                         value +
                                                         mainSystem.ResourceManager.GetString(StringTable.ReadString(2330), StringTable.ReadString(2353)) +
-                                                        globalID.ToString() + StringTable.ReadString(2408);
+                                                        Record_Count.ToString() + StringTable.ReadString(2408);
                                                 }
                                             }
                                         }
